@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace UserControls
+{
+    public class StringToDoubleConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Adds the number in the parameter to a double value, so 10.0 with "2.5" gives 12.5;
+            // any other input yields null.
+            if (parameter is String && value is double)
+            {
+                double val = (Double)value + Double.Parse(parameter.ToString());
+                return val;
+            }
+            return null;
+        }
+
+        public object ConvertBack(object value, Type targetTypes, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}
