@@ -4,7 +4,6 @@ namespace SNMP
 
     using SNMP.Abstract;
     using InterfaceLibrary.Objects;
-    using InterfaceLibrary.Pages;
 
     /// <summary>
     /// Class provides external value to SNMP

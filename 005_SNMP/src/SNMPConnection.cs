@@ -5,7 +5,6 @@ using Lextm.SharpSnmpLib;
 using InterfaceLibrary;
 using System.Net;
 using InterfaceLibrary.Collections;
-using InterfaceLibrary.Devices.Abstract;
 using System.IO;
 using Lextm.SharpSnmpLib.Mib;
 using System.ComponentModel;

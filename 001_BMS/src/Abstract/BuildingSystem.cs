@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Runtime.Serialization;
 using InterfaceLibrary.Collections;
-using InterfaceLibrary.ExtensionMethods;
+using InterfaceLibrary.Collections.EventArguments;
 using InterfaceLibrary.PropertyNotifications.Abstract;
 
 namespace BMS.Abstract
@@ -87,6 +87,7 @@ namespace BMS.Abstract
             // Only creates a collection when none exists, so a deserialized device list is kept.
             if (Devices == null) Devices = new ObservablePropertyCollection<Device>();
             Devices.CollectionChanged += new NotifyCollectionChangedEventHandler(Devices_CollectionChanged);
+            Devices.OnItemPropertyChanged += Devices_OnItemPropertyChanged;
             // On an empty collection both totals keep their default of zero.
             if (Devices.Count > 0)
             {
@@ -102,6 +103,15 @@ namespace BMS.Abstract
         protected void Devices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             RefreshTotalPower();
+        }
+
+        /// <summary>
+        /// ActivePower follows a device being enabled, switched or given another power.
+        /// </summary>
+        private void Devices_OnItemPropertyChanged(object sender, ItemPropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Device.Enabled) || e.PropertyName == nameof(Device.SwitchEnabled) || e.PropertyName == nameof(Device.Power))
+                RefreshActivePower();
         }
 
         /// <summary>

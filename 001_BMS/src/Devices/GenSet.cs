@@ -1,7 +1,6 @@
 using System;
 using BMS.Abstract;
 using BMS.Enum;
-using InterfaceLibrary.Interfaces;
 
 namespace BMS.Devices
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -24,13 +25,19 @@ namespace InterfaceLibrary.Collections
         public virtual event ItemPropertyChangedEventHandler OnItemPropertyChanged;
 
         /// <summary>
-        /// Runs before the items are restored, so the item subscriptions are rebuilt as the items
-        /// are re-added.
+        /// Runs before the items are restored; restoring does not re-add them, so AssignItemHandlers
+        /// hooks them afterwards.
         /// </summary>
         [OnDeserializing()]
         private void AssignHandlers(StreamingContext context)
         {
             this.CollectionChanged += new NotifyCollectionChangedEventHandler(ObservablePropertyCollection_CollectionChanged);
+        }
+
+        [OnDeserialized()]
+        private void AssignItemHandlers(StreamingContext context)
+        {
+            ObservablePropertyCollection_CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<T>(this)));
         }
         /// <summary>
         /// Subscribes to its own CollectionChanged so every added item is hooked and every removed

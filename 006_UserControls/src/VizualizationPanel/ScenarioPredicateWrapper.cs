@@ -1,7 +1,6 @@
 using BMS;
 using BMS.Abstract;
 using BMS.Enum;
-using BMS.Enum.VAChange;
 using BMS.Systems;
 using InterfaceLibrary.Connections;
 using InterfaceLibrary.Equipments;

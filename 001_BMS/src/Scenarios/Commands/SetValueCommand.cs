@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using InterfaceLibrary.Adapters;
-using InterfaceLibrary.ExtensionMethods;
 using InterfaceLibrary.Objects;
 using InterfaceLibrary.Scenarios;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using InterfaceLibrary.BuildingManagementSystems;
 using InterfaceLibrary.Scenarios;
 using System.Runtime.CompilerServices;
 using InterfaceLibrary.Adapters;
