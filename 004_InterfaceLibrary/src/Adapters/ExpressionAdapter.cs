@@ -28,6 +28,22 @@ namespace InterfaceLibrary.Adapters
         }
 
         /// <summary>
+        /// For x =&gt; x.Name this returns "Name"; a value-type member is reached through its boxing.
+        /// </summary>
+        public static string GetPropertyName<T>(Expression<Func<T, object>> propertyExpression)
+        {
+            Expression body = propertyExpression.Body;
+            if (body is UnaryExpression unary)
+                body = unary.Operand;
+
+            MemberExpression memberExpression = body as MemberExpression;
+            if (memberExpression == null)
+                throw new ArgumentNullException("MemberExpression");
+
+            return memberExpression.Member.Name;
+        }
+
+        /// <summary>
         /// True only when both the name and the lambda's result type match.
         /// </summary>
         public static bool IsExact<T>(string paramName, Type paramType, Expression<Func<T>> propertyExpression)
