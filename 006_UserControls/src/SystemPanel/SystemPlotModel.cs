@@ -53,12 +53,12 @@ namespace UserControls.SystemPanel
 
             // Dates show day first, down to seconds. IntervalLength 80 sets the approximate pixel
             // spacing between major ticks.
-            var dateAxis = new DateTimeAxis(AxisPosition.Bottom, "Date", "dd/MM/yy HH:mm:ss", DateTimeIntervalType.Auto)
-                { MajorGridlineStyle = LineStyle.Solid, MinorGridlineStyle = LineStyle.Dot, IntervalLength = 80 };
+            var dateAxis = new DateTimeAxis
+                { Position = AxisPosition.Bottom, Title = "Date", StringFormat = "dd/MM/yy HH:mm:ss", IntervalType = DateTimeIntervalType.Auto, MajorGridlineStyle = LineStyle.Solid, MinorGridlineStyle = LineStyle.Dot, IntervalLength = 80 };
             PlotModel.Axes.Add(dateAxis);
 
-            var valueAxis = new LinearAxis(AxisPosition.Left, "Consumed power kW")
-                { MajorGridlineStyle = LineStyle.Solid, MinorGridlineStyle = LineStyle.Dot };
+            var valueAxis = new LinearAxis
+                { Position = AxisPosition.Left, Title = "Consumed power kW", MajorGridlineStyle = LineStyle.Solid, MinorGridlineStyle = LineStyle.Dot };
             PlotModel.Axes.Add(valueAxis);
           
         }
@@ -74,7 +74,7 @@ namespace UserControls.SystemPanel
                 {
                     // The title is the ElectricPower name for the group ID. A new series takes
                     // every point of its group at once.
-                    LineSeries lineSerie = new LineSeries { StrokeThickness = 2, MarkerSize = 3, CanTrackerInterpolatePoints = false, Title = ((ElectricPower)Enum.Parse(typeof(ElectricPower), group.Key.ToString())).ToString(), Smooth = false };
+                    LineSeries lineSerie = new LineSeries { StrokeThickness = 2, MarkerSize = 3, CanTrackerInterpolatePoints = false, Title = ((ElectricPower)Enum.Parse(typeof(ElectricPower), group.Key.ToString())).ToString() };
                     var pointsList = group.ToList();
                     pointsList.ForEach(d => lineSerie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(d.MeasureDate), d.EnergyValue)));
                     PlotModel.Series.Add(lineSerie);
@@ -107,7 +107,7 @@ namespace UserControls.SystemPanel
             {
                 // The error is logged and not rethrown, so the caller gets no sign that the export
                 // failed.
-                Logger.Logging.Log.Write(Logger.Logging.LogLevel.error, "Error exporting graph to PDF");
+                Logger.Logging.Log.Write(Logger.Logging.LogLevel.ERROR, "Error exporting graph to PDF");
             }
         }
         public void ExportToSVG(string filePath)
@@ -122,7 +122,7 @@ namespace UserControls.SystemPanel
             }
             catch (Exception x)
             {
-                Logger.Logging.Log.Write(Logger.Logging.LogLevel.error, "Error exporting graph to SVG");
+                Logger.Logging.Log.Write(Logger.Logging.LogLevel.ERROR, "Error exporting graph to SVG");
             }
         }
         #endregion

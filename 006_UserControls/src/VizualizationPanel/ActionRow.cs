@@ -112,7 +112,7 @@ namespace UserControls.VizualizationPanel
             // Types other than Device and Connection leave the equipment list empty.
             switch (SelectedActionEquipmentType)
             {
-                case EquipmentType.Device:
+                case EquipmentType.VirtualDevice:
                     foreach (Device device in BuildingManagementSystem.GetDevices()) { ActionEquipments.Add(device); }
                     break;
                 case EquipmentType.Connection:
@@ -126,7 +126,7 @@ namespace UserControls.VizualizationPanel
             ActionEquipmentCommands.Clear();
             switch (SelectedActionEquipmentType)
             {
-                case EquipmentType.Device:
+                case EquipmentType.VirtualDevice:
                     if (SelectedActionEquipment != null)
                         ActionEquipmentCommands.Add(new SetValueCommand(SelectedActionEquipment, new CommandParameter("Device property", null), new CommandParameter("Value", null)));
                     break;

@@ -137,7 +137,7 @@ namespace UserControls.VizualizationPanel
 
             switch (SelectedConditionEquipmentType)
             {
-                case EquipmentType.Device:
+                case EquipmentType.VirtualDevice:
                     foreach (var equipment in BuildingManagementSystem.GetDevices())
                     {
                         ConditionEquipments.Add(equipment);
@@ -149,7 +149,7 @@ namespace UserControls.VizualizationPanel
                         ConditionEquipments.Add(equipment);
                     }
                     break;
-                case EquipmentType.System:
+                case EquipmentType.BMS:
                     // This writes the display name onto the shared system object each time the
                     // System type is selected.
                     BuildingManagementSystem.Name = "Current BMS";
@@ -170,7 +170,7 @@ namespace UserControls.VizualizationPanel
                 //using reflection to map properties of given equipment
                 switch (SelectedConditionEquipmentType)
                 {
-                    case EquipmentType.Device:
+                    case EquipmentType.VirtualDevice:
                         // Reflection lists every public property of the operand's runtime type,
                         // not just its declared interface.
                         ScenarioCondition.Operand.GetType().GetProperties().ToList().ForEach(property => ConditionEquipmentProperties.Add(property.Name));
@@ -184,7 +184,7 @@ namespace UserControls.VizualizationPanel
                             (ScenarioCondition.Operand as IConnection).ConnectionProperties.ToList().ForEach(property => ConditionEquipmentProperties.Add(property.Name));
                         }
                         break;
-                    case EquipmentType.System:
+                    case EquipmentType.BMS:
                         // The system supplies its own list of property names instead of
                         // reflection.
                         BuildingManagementSystem.OperandProperties.ForEach(prop => ConditionEquipmentProperties.Add(prop));

@@ -91,14 +91,14 @@ namespace UserControls.VizualizationPanel
                     IConnection connection = cond.Operand as IConnection;
                     if(connection != null)
                     {
-                        row.SelectedConditionEquipmentType = EquipmentType.CONNECTION;
+                        row.SelectedConditionEquipmentType = EquipmentType.Connection;
                     }
                     else
                     {
                         Device device = cond.Operand as Device;
                         if(device != null)
                         {
-                            row.SelectedConditionEquipmentType = EquipmentType.DEVICE;
+                            row.SelectedConditionEquipmentType = EquipmentType.VirtualDevice;
                         }
                     }
 
@@ -135,7 +135,7 @@ namespace UserControls.VizualizationPanel
                 if(equip != null)
                 {
                     Device device = equip.GetValue(act) as Device;
-                    row.SelectedActionEquipmentType = EquipmentType.DEVICE;
+                    row.SelectedActionEquipmentType = EquipmentType.VirtualDevice;
                     row.SelectedActionEquipment = device;
                     row.SelectedActionEquipmentCommand = act;
                 }
@@ -156,7 +156,7 @@ namespace UserControls.VizualizationPanel
                             IConnection foundConn = bms.Connections.Where(x => x.ID == connection.ID).FirstOrDefault();
                             if(foundConn != null)
                             {
-                                row.SelectedActionEquipmentType = EquipmentType.CONNECTION;
+                                row.SelectedActionEquipmentType = EquipmentType.Connection;
                                 row.SelectedActionEquipment = foundConn;
                             }
 

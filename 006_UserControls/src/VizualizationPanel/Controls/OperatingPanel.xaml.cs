@@ -388,6 +388,11 @@ namespace UserControls.VizualizationPanel.Controls
 
         private void UC_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // A replaced BMS takes its devices and scenarios along; the handler is attached again
+            // below, once.
+            ScenarioPredicateWrappers.CollectionChanged -= ScenarioPredicateWrappers_CollectionChanged;
+            ScenarioPredicateWrappers.Clear();
+            canDesktop.Children.Clear();
             if (this.BMS != null)
             {
                 List<BuildingSystemView> bsViewList = new List<BuildingSystemView>();

@@ -81,7 +81,7 @@ namespace UserControls.VizualizationPanel.Controls
                 }
                 catch (Exception ex)
                 {
-                    Log.Write(LogLevel.Error, string.Format("Some error occured during serialization of toolbox list. Exception message: {0}", ex.Message));
+                    Log.Write(LogLevel.ERROR, string.Format("Some error occured during serialization of toolbox list. Exception message: {0}", ex.Message));
                 }
             }
 
@@ -106,14 +106,14 @@ namespace UserControls.VizualizationPanel.Controls
             BuildingSystemView lds = new BuildingSystemView() { Name = "Load Devices" };
 
             //Consumers
-            lds.Devices.Add(new PowerConsumer("X1", "Load  kW", 45, typeof(LoadSystem).Name, SupplyPriority.NORMAL));
-            lds.Devices.Add(new PowerConsumer("X2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.NORMAL));
-            lds.Devices.Add(new PowerConsumer("X3", "Load  kW", 25, typeof(LoadSystem).Name, SupplyPriority.NORMAL));
-            lds.Devices.Add(new PowerConsumer("X4", "Load  kW", 15, typeof(LoadSystem).Name, SupplyPriority.NORMAL));
-            lds.Devices.Add(new PowerConsumer("Y1", "Load  kW", 35, typeof(LoadSystem).Name, SupplyPriority.IMPORTANT));
-            lds.Devices.Add(new PowerConsumer("Y2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.IMPORTANT));
-            lds.Devices.Add(new PowerConsumer("Y3", "Load  kW", 100, typeof(LoadSystem).Name, SupplyPriority.IMPORTANT));
-            lds.Devices.Add(new PowerConsumer("Y4", "Load  kW", 80, typeof(LoadSystem).Name, SupplyPriority.IMPORTANT));
+            lds.Devices.Add(new PowerConsumer("X1", "Load  kW", 45, typeof(LoadSystem).Name, SupplyPriority.Average));
+            lds.Devices.Add(new PowerConsumer("X2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.Average));
+            lds.Devices.Add(new PowerConsumer("X3", "Load  kW", 25, typeof(LoadSystem).Name, SupplyPriority.Average));
+            lds.Devices.Add(new PowerConsumer("X4", "Load  kW", 15, typeof(LoadSystem).Name, SupplyPriority.Average));
+            lds.Devices.Add(new PowerConsumer("Y1", "Load  kW", 35, typeof(LoadSystem).Name, SupplyPriority.High));
+            lds.Devices.Add(new PowerConsumer("Y2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.High));
+            lds.Devices.Add(new PowerConsumer("Y3", "Load  kW", 100, typeof(LoadSystem).Name, SupplyPriority.High));
+            lds.Devices.Add(new PowerConsumer("Y4", "Load  kW", 80, typeof(LoadSystem).Name, SupplyPriority.High));
 
             baseList.Add(gen);
             baseList.Add(lds);

@@ -10,9 +10,8 @@ using InterfaceLibrary.Scenarios;
 using System.Runtime.CompilerServices;
 using InterfaceLibrary.Adapters;
 
-using Scenario = BMSScenario.Scenario;
-using ActionRow = BMSScenario.ActionRow;
-using ConditionRow = BMSScenario.ConditionRow;
+using ActionRow = UserControls.VizualizationPanel.ActionRow;
+using ConditionRow = UserControls.VizualizationPanel.ConditionRow;
 using UserControls.SystemPanel;
 
 
@@ -134,8 +133,8 @@ namespace UserControls.VizualizationPanel.Windows
                             break;
 
                         case 3: //ActionEquipmentCommandParamerers
-                            // This combo box has no SelectedItem binding, so the index set here is
-                            // the only place the saved first parameter is shown.
+                            // The index set here is written back through the SelectedItem binding
+                            // as the command's FirstParameter.
                             var cbActionEquipmentCommandParameter = this.FindVisualChild<ComboBox>(cell, "cbActionEquipmentCommandParameter");
                             comIndex = -1;
 
@@ -161,8 +160,9 @@ namespace UserControls.VizualizationPanel.Windows
 
                         case 4: //CommandParameterValue
                             var tbActionCommandParameterValue = this.FindVisualChild<TextBox>(cell, "tbActionCommandParameterValue");
-                            // The value box has no binding. Convert.ToString turns a null Value
-                            // into an empty string.
+                            // The text is written back through the box's binding as
+                            // SecondParameter.Value. Convert.ToString turns a null Value into an
+                            // empty string.
                             tbActionCommandParameterValue.Text = value;
                             break;
                     }
