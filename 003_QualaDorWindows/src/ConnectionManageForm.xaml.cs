@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using BMS;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
+using Lextm.SharpSnmpLib.Mib;
 using SNMP;
 
 namespace QualaDor.Windows

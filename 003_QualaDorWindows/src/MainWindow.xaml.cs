@@ -385,6 +385,7 @@ namespace QualaDor.Windows
 
         private void miAbout_Click(object sender, RoutedEventArgs e)
         {
+            new AboutWindow { Owner = this }.ShowDialog();
         }
 
         private void btnNewConnection_Click(object sender, RoutedEventArgs e)
@@ -414,11 +415,11 @@ namespace QualaDor.Windows
 
         private void DeleteConnectionHandler(object realDeviceId)
         {
-            Device d = BuildingManagementSystem.GetDevice((Guid)realDeviceId);
+            IConnection d = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)realDeviceId).FirstOrDefault();
             if (d != null)
                 if (MessageBox.Show($"Do you want to delete {d.Name}?", "Confirm Delete", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
-                    BuildingManagementSystem.DeleteDevice(d.ID);
+                    BuildingManagementSystem.Connections.Remove(d);
                     //Update stabla "Connections"
                     trviConnections.Items.Refresh();
             }
@@ -444,11 +445,11 @@ namespace QualaDor.Windows
             }
             catch (InvalidOperationException e)
             {
-                Log.Write(LogLevel.Error, e.Message);
+                Log.Write(LogLevel.ERROR, e.Message);
             }
             catch (ArgumentOutOfRangeException e)
             {
-                Log.Write(LogLevel.Error, e.Message);
+                Log.Write(LogLevel.ERROR, e.Message);
             }
         }
 
@@ -500,7 +501,7 @@ namespace QualaDor.Windows
                     if (connection.LogIn())
                     {
                         connection.IsListening = true;
-                        Log.Write(LogLevel.Debug, $"Connection {connection.Name} started listening");
+                        Log.Write(LogLevel.DEBUG, $"Connection {connection.Name} started listening");
 
                         _addPropertiesToRefreshFlag = false;
                         return true;
@@ -509,7 +510,7 @@ namespace QualaDor.Windows
                     {
                         connection.IsListening = false;
                         MessageBox.Show("Connection error!");
-                        Log.Write(LogLevel.Debug, $"Log in for connection {connection.Name} failed");
+                        Log.Write(LogLevel.DEBUG, $"Log in for connection {connection.Name} failed");
                     }
                     _addPropertiesToRefreshFlag = false;
                     return false;
@@ -575,7 +576,7 @@ namespace QualaDor.Windows
                             }
                             connection.IsListening = false;
 
-                            Log.Write(LogLevel.Debug, $"Connection {connection.Name} stopped listening");
+                            Log.Write(LogLevel.DEBUG, $"Connection {connection.Name} stopped listening");
                         }
                     }
                     _removePropertiesToRefreshFlag = false;
