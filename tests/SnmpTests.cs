@@ -158,18 +158,27 @@ namespace Tests
         }
 
         [Fact]
-        public void SavedBmsWithStartedConnectionLogsInAgain()
+        public void SavedBmsWithStartedConnectionLogsInAndListensAgain()
         {
             var bms = new BuildingManagementSystem();
             var connection = _device.Started();
             connection.UserIDProperty.Value = "7";
             bms.Connections.Add(connection);
+            var predicate = new ScenarioPredicate();
+            predicate.Conditions.Add(new ScenarioCondition(BoolOperator.And, connection, "vfVoltage", BoolCompareOperator.Equal, "380"));
+            predicate.Actions.Add(new RunCommand(connection, new CommandParameter("Engine stop", connection.SNMPCommands.Single(x => x.Name == "Engine stop"))));
+            bms.ScenarioPredicates.Add(predicate);
 
-            var read = (SNMPConnection)BmsTests.RoundTrip(bms).Connections.Single();
+            var read = BmsTests.RoundTrip(bms);
+            var readConnection = (SNMPConnection)read.Connections.Single();
 
-            Assert.True(read.LogIn());
+            Assert.True(readConnection.LogIn());
             Assert.True(_device.SawSet("5.24470.0", "7"));
-            Assert.Equal(11, read.ConnectionProperties.Count);
+            readConnection.IsListening = true;
+            read.ScenarioPredicates.ForEach(read.ExecuteActions);
+            _device.Device.Values[SnmpDeviceFixture.Root + "1.8192.0"] = new Lextm.SharpSnmpLib.Integer32(380);
+            Assert.True(readConnection.ConnectionProperties.Single(x => x.Name == "vfVoltage").RefreshValue());
+            Assert.True(_device.SawSet("3.24550.0", "2"));
         }
     }
 }

@@ -61,6 +61,9 @@ namespace Tests
             row.SelectedActionEquipmentCommand.FirstParameter = row.ActionEquipmentCommandParameters.Single(x => x.Name == "Power");
             row.SelectedActionEquipmentCommand.SecondParameter.Value = "120";
             wrapper.ActionRows.Add(row);
+            wrapper.ConditionRows.Single().ScenarioCondition.Operand = _pump;
+            Assert.Contains("SupplyPriority", wrapper.ConditionRows.Single().ConditionEquipmentProperties);
+            wrapper.ConditionRows.Single().ScenarioCondition.Operand = _gen;
             wrapper.ConditionRows.Single().ScenarioCondition.OperandPropertyValue = "False";
 
             var written = wrapper.GetPredicate();

@@ -168,6 +168,7 @@ namespace QualaDor.Windows
 
             mainWindow.BuildingManagementSystem.Connections.Add(this.Connection);
             mainWindow.trviConnections.Items.Refresh();
+            mainWindow.trviAlarmConnections.Items.Refresh();
             this.Close();
         }
 
@@ -189,6 +190,7 @@ namespace QualaDor.Windows
 
             // The tree is refreshed so the edited connection's new values are shown.
             mainWindow.trviConnections.Items.Refresh();
+            mainWindow.trviAlarmConnections.Items.Refresh();
             this.Close();
         }
         #endregion

@@ -422,6 +422,7 @@ namespace QualaDor.Windows
                     BuildingManagementSystem.Connections.Remove(d);
                     //Update stabla "Connections"
                     trviConnections.Items.Refresh();
+                    trviAlarmConnections.Items.Refresh();
             }
         }
 

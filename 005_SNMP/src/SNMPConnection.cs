@@ -391,7 +391,7 @@ namespace SNMP
             }
             set
             {
-                SetField(ref externalValues, value, () => externalValues);
+                SetField(ref externalValues, value, () => ExternalValues);
             }
         }
         public SNMPCommand SelectedSNMPCommand
