@@ -18,7 +18,6 @@ namespace Lextm.SharpSnmpLib.Mib
 
     public interface IModule
     {
-        string Name { get; }
         IList<IEntity> Entities { get; }
     }
 
@@ -49,11 +48,10 @@ namespace Lextm.SharpSnmpLib.Mib
     {
         sealed class Module : IModule
         {
-            public string Name { get; set; }
             public IList<IEntity> Entities { get; } = new List<IEntity>();
         }
 
-        static readonly Regex ModuleRegex = new Regex(@"([\w-]+)\s+DEFINITIONS\s*::=\s*BEGIN(.*?)\bEND\b", RegexOptions.Singleline);
+        static readonly Regex ModuleRegex = new Regex(@"[\w-]+\s+DEFINITIONS\s*::=\s*BEGIN(.*?)\bEND\b", RegexOptions.Singleline);
         static readonly Regex EntityRegex = new Regex(@"([\w-]+)\s+(OBJECT\s+IDENTIFIER|OBJECT-TYPE\b.*?)\s*::=\s*\{\s*([\w-]+)\s+(\d+)\s*\}", RegexOptions.Singleline);
 
         /// <summary>
@@ -71,8 +69,8 @@ namespace Lextm.SharpSnmpLib.Mib
                 if (found.Count == 0) errorList.Add(new CompilerError(string.Format("{0}: no module definition", file)));
                 foreach (Match match in found)
                 {
-                    var module = new Module { Name = match.Groups[1].Value };
-                    foreach (Match entity in EntityRegex.Matches(match.Groups[2].Value))
+                    var module = new Module();
+                    foreach (Match entity in EntityRegex.Matches(match.Groups[1].Value))
                     {
                         ObjectIdentifierEntity item = entity.Groups[2].Value.StartsWith("OBJECT-TYPE") ? new ObjectTypeMacro() : new ObjectIdentifierEntity();
                         item.Name = entity.Groups[1].Value;
