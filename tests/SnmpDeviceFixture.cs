@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using Lextm.SharpSnmpLib;
-using Logger.Logging;
 using SNMP;
 using SnmpDevice;
 

@@ -15,7 +15,6 @@ namespace Logger.Logging
         public static void Write(LogLevel level, string message)
         {
             string line = string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}", DateTime.Now, level, message);
-            System.Diagnostics.Trace.WriteLine(line);
             Written?.Invoke(line);
         }
     }

@@ -101,7 +101,7 @@ namespace Lextm.SharpSnmpLib
             switch (tag)
             {
                 case 0x02: return new Integer32((int)number);
-                case 0x41: case 0x42: case 0x43: return new Gauge32((uint)(content.Aggregate(0L, (n, b) => (n << 8) | b)));
+                case 0x41: case 0x42: case 0x43: return new Gauge32(number);
                 case 0x04: return new OctetString(content);
                 case 0x05: return new Null();
                 case 0x06:
