@@ -83,9 +83,12 @@ namespace Tests
             bms.ElectricSystem.Start();
             Assert.Equal(100, bms.ElectricSystem.ActivePower);
 
+            fan.Power = 10;
+            Assert.Equal(30, bms.LoadSystem.TotalPower);
             bms.DeleteDevice(pump.ID);
             Assert.Null(bms.GetDevice(pump.ID));
-            Assert.Equal(5, bms.LoadSystem.TotalPower);
+            Assert.Equal(10, bms.LoadSystem.TotalPower);
+            Assert.Equal(0, bms.LoadSystem.ActivePower);
         }
 
         [Fact]

@@ -151,6 +151,7 @@ namespace Tests
             connection.IsListening = true;
             bms.ScenarioPredicates.ForEach(bms.ExecuteActions);
             Assert.False(_device.SawSet("3.24550.0", "4"));
+            connection.ConnectionProperties = connection.ConnectionProperties; // as the Edit form's copy loop does
 
             _device.Device.Values[SnmpDeviceFixture.Root + "1.8210.0"] = new Lextm.SharpSnmpLib.Integer32(51);
             Assert.True(connection.ConnectionProperties.Single(x => x.Name == "vfFrequency").RefreshValue());
@@ -168,9 +169,11 @@ namespace Tests
             predicate.Conditions.Add(new ScenarioCondition(BoolOperator.And, connection, "vfVoltage", BoolCompareOperator.Equal, "380"));
             predicate.Actions.Add(new RunCommand(connection, new CommandParameter("Engine stop", connection.SNMPCommands.Single(x => x.Name == "Engine stop"))));
             bms.ScenarioPredicates.Add(predicate);
+            connection.IsListening = true;
 
             var read = BmsTests.RoundTrip(bms);
             var readConnection = (SNMPConnection)read.Connections.Single();
+            Assert.False(readConnection.IsListening);
 
             Assert.True(readConnection.LogIn());
             Assert.True(_device.SawSet("5.24470.0", "7"));

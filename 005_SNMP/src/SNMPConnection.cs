@@ -118,6 +118,7 @@ namespace SNMP
         bool _isValid;
         bool _isConnected;
         bool _isMonitoring;
+        [NonSerialized()]
         bool _isListening;
         string _stringIPAddress;
         string _mibRootOID;

@@ -97,19 +97,21 @@ namespace BMS.Abstract
         }
 
         /// <summary>
-        /// Only TotalPower is refreshed here; ActivePower changes only when RefreshActivePower is
-        /// called.
+        /// Both totals follow a device being added or removed.
         /// </summary>
         protected void Devices_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             RefreshTotalPower();
+            RefreshActivePower();
         }
 
         /// <summary>
-        /// ActivePower follows a device being enabled, switched or given another power.
+        /// ActivePower follows a device being enabled, switched or given another power; TotalPower
+        /// follows its power.
         /// </summary>
         private void Devices_OnItemPropertyChanged(object sender, ItemPropertyChangedEventArgs e)
         {
+            if (e.PropertyName == nameof(Device.Power)) RefreshTotalPower();
             if (e.PropertyName == nameof(Device.Enabled) || e.PropertyName == nameof(Device.SwitchEnabled) || e.PropertyName == nameof(Device.Power))
                 RefreshActivePower();
         }
@@ -119,8 +121,7 @@ namespace BMS.Abstract
         /// </summary>
         public virtual void Stop()
         {
-            // Sets SwitchEnabled on every device but does not recompute ActivePower; callers
-            // refresh it afterwards.
+            // Sets SwitchEnabled on every device; ActivePower follows each change.
             foreach (Device device in Devices) device.SwitchEnabled = false;
         }
 

@@ -125,7 +125,7 @@ namespace BMS.Systems
             foreach (ScenarioPredicate predicate in ScenarioPredicates.ToList())
             {
                 if (predicate.Conditions.Any(x => x.Operand is IConnection connection && connection.IsListening
-                    && connection.ConnectionProperties == sender && x.OperandPropertyName == property.Name))
+                    && connection.ConnectionProperties.Contains(property) && x.OperandPropertyName == property.Name))
                     ExecuteActions(predicate);
             }
         }

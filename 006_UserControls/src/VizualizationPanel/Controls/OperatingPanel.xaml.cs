@@ -58,8 +58,8 @@ namespace UserControls.VizualizationPanel.Controls
 
         public OperatingPanel()
         {
-            InitializeComponent();
             ScenarioPredicateWrappers = new ObservableCollection<ScenarioPredicateWrapper>();
+            InitializeComponent();
             IsVisibleChanged += UC_IsVisibleChanged;
         }
 
@@ -245,6 +245,7 @@ namespace UserControls.VizualizationPanel.Controls
         {
             DevicePanelControl dpc = sender as DevicePanelControl;
             Device device = dpc.DataContext as Device;
+            this.Focus();
 
             if (dpc.IsSelected)
             {
