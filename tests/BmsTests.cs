@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
@@ -17,7 +18,7 @@ namespace Tests
     {
         internal static T RoundTrip<T>(T value)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new BuildingManagementSystemBinder() }; // as the program opens a file
             using (var stream = new MemoryStream())
             {
                 formatter.Serialize(stream, value);
@@ -59,6 +60,8 @@ namespace Tests
             // subscriptions come back with the file
             read.GetDevice(pump.ID).Enabled = true;
             Assert.Equal(30, read.LoadSystem.ActivePower);
+            // a file holding any other type is not read
+            Assert.Throws<SerializationException>(() => RoundTrip(new Version(1, 2)));
         }
 
         [Fact]

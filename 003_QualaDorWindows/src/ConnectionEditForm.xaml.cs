@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -78,10 +80,19 @@ namespace QualaDor.Windows
             }
             else
             {
+                // The form edits a copy of the stored connection, so Cancel discards the edits;
+                // Save writes them back.
+                using (var stream = new MemoryStream())
+                {
+                    var formatter = new BinaryFormatter();
+                    formatter.Serialize(stream, connection);
+                    stream.Position = 0;
+                    connection = (SNMP.SNMPConnection)formatter.Deserialize(stream);
+                }
                 this.Connection = connection;
 
                 // Copies every writable property onto this.Connection; in this branch
-                // this.Connection is the same object passed in, so each property is set to its own
+                // this.Connection is that copy itself, so each property is set to its own
                 // value.
                 var properties = connection.GetType().GetProperties();
                 foreach (var prop in properties)
@@ -182,11 +193,14 @@ namespace QualaDor.Windows
             var mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window =>
             window is MainWindow) as MainWindow;
 
-            // Connections are matched by ID; assigning to the local variable does not change the
-            // stored item, and in edit mode this.Connection is already that same object.
+            // Connections are matched by ID. The edited copy's values are written onto the stored
+            // item, which scenarios refer to; its controller mode (the setter commands the
+            // controller) and its listening stay its own.
             var connection = mainWindow.BuildingManagementSystem.Connections.Where(x => x.ID == this.Connection.ID).FirstOrDefault();
+            this.Connection.IsInEditMode = false;
             if (connection != null)
-                connection = this.Connection;
+                foreach (var prop in this.Connection.GetType().GetProperties().Where(x => x.CanWrite && x.Name != nameof(SNMP.SNMPConnection.ControllerMode) && x.Name != nameof(SNMP.SNMPConnection.IsListening)))
+                    prop.SetValue(connection, prop.GetValue(this.Connection));
 
             // The tree is refreshed so the edited connection's new values are shown.
             mainWindow.trviConnections.Items.Refresh();

@@ -97,6 +97,7 @@ namespace QualaDor.Windows
             // before stopping.
             if (this.timer != null)
                 this.timer.Stop();
+            this.cancelTokenSource.Cancel();
         }
 
         private void Window_LocationChanged(object sender, EventArgs e)
@@ -121,8 +122,8 @@ namespace QualaDor.Windows
             if (this.Connection.SelectedSNMProperty != null)
             {   
                 // The continuation restarts the timer even if UpdateModel throws, so polling keeps
-                // going after a failed read.
-                await Task.Factory.StartNew(() => this.Connection.UpdateModel()).ContinueWith(_ => this.timer.Start());
+                // going after a failed read, but not once the window has closed.
+                await Task.Factory.StartNew(() => this.Connection.UpdateModel()).ContinueWith(_ => { if (!this.cancelTokenSource.IsCancellationRequested) this.timer.Start(); });
             }
             else
             {

@@ -189,13 +189,15 @@ namespace QualaDor.Windows
             bool result = false;
             if (!String.IsNullOrEmpty(filePath))
             {
-                // Serialize a single BSC
+                // Serialize a single BSC, into memory first, so the file is rewritten only once
+                // serialization has succeeded
                 Stream stream;
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
-                stream = new FileStream(filePath, FileMode.OpenOrCreate);
+                stream = new MemoryStream();
                 try
                 {
                     binaryFormatter.Serialize(stream, serializedObject);
+                    File.WriteAllBytes(filePath, ((MemoryStream)stream).ToArray());
                     result = true;
                 }
                 catch (SerializationException serEx)
@@ -214,7 +216,7 @@ namespace QualaDor.Windows
         private object Deserialize(string filePath)
         {
             object result = null;
-            BinaryFormatter binaryFormatter = new BinaryFormatter();
+            BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new BuildingManagementSystemBinder() };
             if (!File.Exists(filePath))
                 return null;
             Stream stream = new FileStream(filePath, FileMode.OpenOrCreate);
@@ -292,7 +294,6 @@ namespace QualaDor.Windows
             {
                 if(File.Exists(CurrentFilePath))
                 {
-                    File.Delete(CurrentFilePath);
                     if (Serialize(BuildingManagementSystem, CurrentFilePath))
                         MessageBox.Show("File saved");
                     else
@@ -330,14 +331,14 @@ namespace QualaDor.Windows
             this.BuildingManagementSystem = null;
         }
 
-        private void miExit_Click(object sender, RoutedEventArgs e)
+        private async void miExit_Click(object sender, RoutedEventArgs e)
         {
             if(MessageBox.Show("Are you sure to exit?", "Exit", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 try
                 {
                     cancelTokenSource.Cancel();
-                    Task.Delay(500);
+                    await Task.Delay(500);
                 }
                 catch
                 {
@@ -527,6 +528,7 @@ namespace QualaDor.Windows
                             cancelTokenSource.Token.ThrowIfCancellationRequested();
                             BuildingManagementSystem.ExecuteActions(predicate);
                         }
+                        _timer?.Dispose();
                         _timer = new Timer(new TimerCallback(timer_Tick), null, 500, _refreshPeriod);
                     }
                 }, cancelTokenSource.Token);
@@ -570,9 +572,8 @@ namespace QualaDor.Windows
                             {
                                 if (_propertiesToRefresh.Count == 0)
                                 {
-                                    var waitHandle = new AutoResetEvent(false);
-                                    _timer.Dispose(waitHandle);
-                                    WaitHandle.WaitAll(new WaitHandle[] { waitHandle });
+                                    // Not waited for: a running tick waits for this (UI) thread
+                                    _timer.Dispose();
                                 }
                             }
                             connection.IsListening = false;
