@@ -48,6 +48,10 @@ namespace Tests
         public void StartReadsTheMibAndConfigAndLogsIn()
         {
             var connection = _device.Started();
+            var changed = new System.Collections.Generic.List<string>();
+            connection.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            connection.InitCommands();
+            Assert.Contains("ExternalValues", changed);
 
             Assert.True(connection.IsConnected);
             Assert.Equal(SnmpDeviceFixture.Root + "1.8202.0", connection.ConnectionProperties.OfType<SNMPProperty>().Single(x => x.Name == "vfActivePower").OID);
@@ -134,6 +138,21 @@ namespace Tests
             remote.Execute();
             Assert.True(_device.SawSet("3.24550.0", "2"));
             Assert.True(_device.SawSet("5.24551.0", "2"));
+        }
+
+        [Fact]
+        public void ExternalValueSendsNegativeNumbersAndKeepsOnlyWhatTheDeviceTook()
+        {
+            var external = _device.Started().ExternalValues[0];
+            external.Value = -5;
+            Assert.True(_device.SawSet("3.24550.0", "-5"));
+            Assert.Equal(-5, external.Value);
+
+            Lextm.SharpSnmpLib.ISnmpData argument;
+            _device.Device.Values.TryRemove(SnmpDeviceFixture.Root + "3.24550.0", out argument);
+            external.Value = 7;
+            _device.Device.Values[SnmpDeviceFixture.Root + "3.24550.0"] = argument;
+            Assert.Equal(-5, external.Value);
         }
 
         [Fact]

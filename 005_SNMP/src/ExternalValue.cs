@@ -40,11 +40,13 @@ namespace SNMP
                 if (SetCommand == null) throw new ArgumentNullException("SetCommand");
 
                 SetCommand.DECCommandArgument = value;
-                SetCommand.Execute();
 
-                // The value is stored and bound only after Execute returns. If Execute throws,
-                // Value keeps its previous number.
-                SetField(ref _value, value, () => Value); // Update binding
+                // The value is stored and bound only when the device took it. Otherwise Value keeps
+                // its previous number and the binding is told to show that again.
+                if (SetCommand.Execute())
+                    SetField(ref _value, value, () => Value); // Update binding
+                else
+                    OnPropertyChanged(() => Value);
             }
         }
 

@@ -61,18 +61,21 @@ namespace SNMP
         /// <summary>
         /// Executes the SNMPCommand synchronously
         /// </summary>
-        public void Execute()
+        public bool Execute()
         {
             // Failures are logged and not rethrown, so callers, including ExecuteAsync, get no
-            // exception from a failed write.
+            // exception from a failed write; the result tells whether both writes succeeded.
             try
             {
                 // The single & attempts the command write even if the argument write fails, and
                 // success is logged only when both return true. The argument is written before the
-                // command.
-                if (actionArgumentProperty.SetValue(new Gauge32((long)DECCommandArgument))
+                // command, as a signed number, so negative arguments reach the device.
+                if (actionArgumentProperty.SetValue(new Integer32(DECCommandArgument))
                   & actionCommandProperty.SetValue(new Integer32(DECCommand)))
+                {
                     Log.Write(LogLevel.INFO, String.Format("Command '{0}' with parameter '{1}' executed", Name, DECCommandArgument));
+                    return true;
+                }
             }
             catch (Lextm.SharpSnmpLib.Messaging.TimeoutException e)
             {
@@ -86,6 +89,12 @@ namespace SNMP
             {
                 Log.Write(LogLevel.ERROR, "Unknown error happened. Error message: " + e.Message);
             }
+            return false;
+        }
+
+        void IAction.Execute()
+        {
+            Execute();
         }
 
         /// <summary>

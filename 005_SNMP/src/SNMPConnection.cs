@@ -113,6 +113,11 @@ namespace SNMP
         public const string trapAlarmsName = "tAlarmText";
 
         public static readonly int Timeout = 3000;
+        /// <summary>
+        /// The SNMP community that writes to a controller, from the setting SnmpWriteCommunity
+        /// ("private" when unset).
+        /// </summary>
+        public static readonly string WriteCommunity = System.Configuration.ConfigurationManager.AppSettings["SnmpWriteCommunity"] ?? "private";
 
         IPAddress _ipAddress;
         bool _isValid;
@@ -458,7 +463,10 @@ namespace SNMP
                 // The validation handler is attached only in edit mode. The setter likewise
                 // detaches it only in edit mode.
                 if (IsInEditMode)
+                {
+                    actionArgumentProperty.PropertyChanged -= ValidateChildProperties;
                     actionArgumentProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return actionArgumentProperty;
             }
             set
@@ -479,7 +487,10 @@ namespace SNMP
                     actionCommandProperty = new SNMPProperty(actionCommandOid, actionCommandName, IPAddress, 0);
                 }
                 if (IsInEditMode)
+                {
+                    actionCommandProperty.PropertyChanged -= ValidateChildProperties;
                     actionCommandProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return actionCommandProperty;
             }
             set
@@ -501,7 +512,10 @@ namespace SNMP
                     userIDProperty = new SNMPProperty(userIDOid, userIDName, IPAddress, defaultUserID);
                 }
                 if (IsInEditMode)
+                {
+                    userIDProperty.PropertyChanged -= ValidateChildProperties;
                     userIDProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return userIDProperty;
             }
             set
@@ -522,7 +536,10 @@ namespace SNMP
                     passwordProperty = new SNMPProperty(passwordOid, passwordName, IPAddress, defaultPassword);
                 }
                 if (IsInEditMode)
+                {
+                    passwordProperty.PropertyChanged -= ValidateChildProperties;
                     passwordProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return passwordProperty;
             }
             set
@@ -543,7 +560,10 @@ namespace SNMP
                     controllerModeGetProperty = new SNMPProperty(controllerModeGetOID, controllerModeGetName, IPAddress, ControllerMode.Off);
                 }
                 if (IsInEditMode)
+                {
+                    controllerModeGetProperty.PropertyChanged -= ValidateChildProperties;
                     controllerModeGetProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return controllerModeGetProperty;
             }
             set
@@ -564,7 +584,10 @@ namespace SNMP
                     controllerModeSetProperty = new SNMPProperty(controllerModeSetOID, controllerModeSetName, IPAddress, null);
                 }
                 if (IsInEditMode)
+                {
+                    controllerModeSetProperty.PropertyChanged -= ValidateChildProperties;
                     controllerModeSetProperty.PropertyChanged += ValidateChildProperties;
+                }
                 return controllerModeSetProperty;
             }
             set

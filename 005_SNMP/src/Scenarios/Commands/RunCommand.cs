@@ -88,7 +88,7 @@ namespace SNMP.Scenarios.Commands
             // Nothing is sent when no choice is selected, when the selected value is not an
             // SNMPCommand, or when the connection is not listening.
             if (FirstParameter != null)
-                if (FirstParameter.Value is SNMPCommand & Connection.IsListening)
+                if (FirstParameter.Value is SNMPCommand & Connection?.IsListening == true)
                     (FirstParameter.Value as SNMPCommand).ExecuteAsync();
         }
 

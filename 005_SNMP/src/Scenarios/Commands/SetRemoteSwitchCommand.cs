@@ -92,9 +92,8 @@ namespace SNMP.Scenarios.Commands
             // case keeps the previous Enabled, which starts false.
             if(Boolean.TryParse(SecondParameter.Value.ToString(), out state))
                 Enabled = state;
-            // The single & evaluates both sides, so Connection must be non-null even when the
-            // value is not a BinaryOutput. Nothing is sent while the connection is not listening.
-            if (FirstParameter.Value is BinaryOutput & Connection.IsListening)
+            // Nothing is sent without a connection or while the connection is not listening.
+            if (FirstParameter.Value is BinaryOutput & Connection?.IsListening == true)
                 (FirstParameter.Value as BinaryOutput).Enabled = Enabled;
         }
 
