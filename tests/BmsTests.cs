@@ -48,11 +48,12 @@ namespace Tests
             var pump = new PowerConsumer("Pump", "Consumer", 20, "LoadSystem", SupplyPriority.High);
             bms.ElectricSystem.Devices.Add(gen);
             bms.LoadSystem.Devices.Add(pump);
+            bms.LoadSystem.Devices.Add(new Sensor("Smoke", "Sensor", 1, "LoadSystem", SupplyPriority.Low));
             PowerScenario(bms, gen.ID, "Enabled", true, pump.ID, 30, 5);
 
             var read = RoundTrip(bms);
 
-            Assert.Equal(new[] { "Gen", "Pump" }, read.GetDevices().Select(x => x.Name));
+            Assert.Equal(new[] { "Gen", "Pump", "Smoke" }, read.GetDevices().Select(x => x.Name));
             var predicate = read.ScenarioPredicates.Single();
             read.GetDevice(gen.ID).Enabled = true;
             read.ExecuteActions(predicate);
@@ -139,6 +140,19 @@ namespace Tests
             Assert.Equal(900, fire.CurrentSmokeRate);
             Assert.False(fan.SwitchEnabled);
             Assert.True(sensor.SwitchEnabled);
+
+            // another listener of the smoke, and a second alarm while the first ventilates
+            fire.OnCurrentSmokeRateChanged += (s, e) => { };
+            fire.CurrentSmokeRate = 1100;
+            fire.CurrentSmokeRate = 1250;
+            for (int i = 0; i < 100 && fan.SwitchEnabled; i++) Thread.Sleep(100);
+            Assert.Equal(950, fire.CurrentSmokeRate);
+            fan.SwitchEnabled = true;
+            Thread.Sleep(1500);
+            Assert.True(fan.SwitchEnabled); // no alarm timer is left to stop it
+            fan.SwitchEnabled = false;
+            fire.CurrentSmokeRate = 1200;
+            Assert.True(fan.SwitchEnabled);
         }
     }
 }

@@ -1,10 +1,12 @@
+using System;
 using BMS.Enum;
 
 namespace BMS.Devices
 {
     /// <summary>
-    /// A consumer with no members of its own; it is not marked Serializable.
+    /// A consumer with no members of its own.
     /// </summary>
+    [Serializable]
     public class Sensor: PowerConsumer
     {
         public Sensor()

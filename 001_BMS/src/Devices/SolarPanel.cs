@@ -34,12 +34,12 @@ namespace BMS.Devices
         }
 
         /// <summary>
-        /// Multiplies efficiency by rated Power; for example an efficiency of 0.2 and Power 100
-        /// gives 20. A value entered as a whole percent such as 20 would give 2000.
+        /// Takes the efficiency percent of rated Power; for example 20 percent of Power 100 gives
+        /// 20.
         /// </summary>
         public double GetCurrentPower()
         {
-            return efficiency*Power;
+            return efficiency/100*Power;
         }
     }
 }

@@ -101,7 +101,8 @@ namespace BMS.Systems
                 SprayWater(period);
                 Start();
                 // Polls every second, first tick after one second; each trigger replaces the field
-                // with a new timer.
+                // with a new timer and disposes the one before.
+                timer?.Dispose();
                 timer = new Timer(new TimerCallback(AlarmStopped), null, 1000, 1000);
                 foreach (var x in RelatedSystems)
                     x.Stop();
@@ -132,7 +133,7 @@ namespace BMS.Systems
             if (CurrentSmokeRate >= AlarmSmokeRate)
             {
                 // Unsubscribes so that lowering smoke here does not re-enter the alarm check on
-                // each step.
+                // each step, and subscribes again after, whoever else listens.
                 if (OnCurrentSmokeRateChanged != null)
                     OnCurrentSmokeRateChanged -= FireAlarmSystem_OnCurrentSmokeRateChanged;
                 foreach (var x in Devices.OfType<Ventilator>())
@@ -141,8 +142,7 @@ namespace BMS.Systems
                     // with two 150 ventilators becomes 700.
                     CurrentSmokeRate -= (int)x.Power;
                 }
-                if (OnCurrentSmokeRateChanged == null)
-                    OnCurrentSmokeRateChanged += FireAlarmSystem_OnCurrentSmokeRateChanged;
+                OnCurrentSmokeRateChanged += FireAlarmSystem_OnCurrentSmokeRateChanged;
             }
             else
             {

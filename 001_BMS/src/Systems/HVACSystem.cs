@@ -31,13 +31,13 @@ namespace BMS.Systems
             }
             set
             {
-                // The event fires before the field is set, so handlers still read the old value.
-                if (OnDesiredTmpChanged != null)
-                    OnDesiredTmpChanged(this, new EventArgs());
-
                 // Any change to a setpoint or reading raises its event; in this class, only the
                 // four-argument constructor wires handlers.
                 SetField(ref desiredTemperature, value, () => DesiredTemperature);
+
+                // The event fires after the field is set, so handlers read the new value.
+                if (OnDesiredTmpChanged != null)
+                    OnDesiredTmpChanged(this, new EventArgs());
 
             }
         }
@@ -50,10 +50,10 @@ namespace BMS.Systems
             }
             set
             {
+                SetField(ref currentTemperature, value, () => CurrentTemperature);
+
                 if (OnCurrentTmpChanged != null)
                     OnCurrentTmpChanged(this, new EventArgs());
-
-                SetField(ref currentTemperature, value, () => CurrentTemperature);
             }
         }
 
@@ -65,10 +65,10 @@ namespace BMS.Systems
             }
             set
             {
+                SetField(ref desiredCO2Concentration, value, () => DesiredCO2Concentration);
+
                 if (OnDesiredCO2Changed != null)
                     OnDesiredCO2Changed(this, new EventArgs());
-
-                SetField(ref desiredCO2Concentration, value, () => DesiredCO2Concentration);
 
             }
         }
@@ -81,10 +81,10 @@ namespace BMS.Systems
             }
             set
             {
+                SetField(ref currentCO2Concentration, value, () => CurrentCO2Concentration);
+
                 if (OnCurrentCO2Changed != null)
                     OnCurrentCO2Changed(this, new EventArgs());
-
-                SetField(ref currentCO2Concentration, value, () => CurrentCO2Concentration);
             }
         }
 

@@ -83,7 +83,7 @@ namespace BMS.Scenarios.Commands
                 var propInfo = TargetObject.GetType().GetProperty(FirstParameter.Name);
                 // Throws when the named property does not exist on the target.
                 if (propInfo == null) throw new ArgumentNullException("PropertyInfo", string.Format("PropertyInfo of {0} is null", TargetObject.Name));
-                if (SecondParameter != null)
+                if (SecondParameter?.Value != null)
                 {
                     object result;
                     // The value is converted to text, then parsed for the property's type; when
