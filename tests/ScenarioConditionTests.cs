@@ -54,6 +54,17 @@ namespace Tests
         }
 
         [Fact]
+        public void MissingPropertiesAndUnsetValuesEvaluateFalse()
+        {
+            var gen = new GenSet("Gen", "GenSet", 100, "ElectricSystem", 10);
+            Assert.False(Evaluate(new SNMP.SNMPConnection(), "vfFrequency", BoolCompareOperator.Equal, "50"));
+            Assert.False(Evaluate(gen, "Missing", BoolCompareOperator.Equal, "50"));
+            Assert.False(Evaluate(gen, "Power", BoolCompareOperator.Equal, null));
+            Assert.False(Evaluate(gen, "Name", BoolCompareOperator.Equal, null));
+            Assert.False(Evaluate(gen, "Enabled", BoolCompareOperator.Equal, null));
+        }
+
+        [Fact]
         public void DeviceCollectionListenerCanVetoAPropertyChange()
         {
             var system = new LoadSystem();
@@ -65,6 +76,17 @@ namespace Tests
             Assert.Equal(20, pump.Power);
             pump.Power = 30;
             Assert.Equal(30, pump.Power);
+
+            // a cleared collection neither vetoes nor relays its former items' changes
+            int relayed = 0;
+            system.Devices.OnItemPropertyChanged += (s, e) => relayed++;
+            var list = new InterfaceLibrary.Collections.ObservablePropertyChangedCollection<PowerConsumer> { pump };
+            list.OnItemPropertyChanged += (s, e) => relayed++;
+            system.Devices.Clear();
+            list.Clear();
+            pump.Power = -1;
+            Assert.Equal(-1, pump.Power);
+            Assert.Equal(0, relayed);
         }
     }
 }

@@ -49,6 +49,15 @@ namespace InterfaceLibrary.Collections
         }
 
         /// <summary>
+        /// Clear raises a Reset that lists no items, so the items lose their handlers here first.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            ObservablePropertyCollection_CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new List<T>(this)));
+            base.ClearItems();
+        }
+
+        /// <summary>
         /// Added items gain the relay handler and removed items lose it; a Replace carries both
         /// lists, so both branches run.
         /// </summary>

@@ -72,8 +72,8 @@ namespace InterfaceLibrary.Scenarios
         }
         
         /// <summary>
-        /// Returns false for a null value, an unsupported value type, a failed parse or an operator
-        /// the value type does not handle.
+        /// Returns false for a missing property, a null value or comparison value, an unsupported
+        /// value type, a failed parse or an operator the value type does not handle.
         /// </summary>
         public bool Evaluate()
         {
@@ -92,7 +92,7 @@ namespace InterfaceLibrary.Scenarios
                 // The first marked property is used, so a connection should mark exactly one.
                 var systemVars = properties.Where(prop => Attribute.IsDefined(prop, typeof(ScenarioOperandPropertyInfoList))).FirstOrDefault();
                 var boundList = systemVars.GetValue(connection) as ObservablePropertyChangedCollection<IConnectionProperty>;
-                value = boundList.Where(x => x.Name == OperandPropertyName).FirstOrDefault().Value;
+                value = boundList.Where(x => x.Name == OperandPropertyName).FirstOrDefault()?.Value;
             }
             else
             {
@@ -100,7 +100,7 @@ namespace InterfaceLibrary.Scenarios
                 // OperandPropertyName.
                 properties = Operand.GetType().GetProperties();
                 var property = properties.Where(x => x.Name == OperandPropertyName).FirstOrDefault();
-                value = property.GetValue(Operand);
+                value = property?.GetValue(Operand);
             }
 
 
@@ -115,7 +115,7 @@ namespace InterfaceLibrary.Scenarios
             Boolean operandPropertyValueBool;
             Boolean valueBool;
             
-            if (value != null)
+            if (value != null && OperandPropertyValue != null)
             {
                 // The branch is chosen by the runtime type of the read value, not by the type of
                 // OperandPropertyValue.
