@@ -90,6 +90,10 @@ namespace Tests
             Assert.Empty(action.ActionEquipments);
 
             var condition = new ConditionRow(_bms);
+            var changed = new List<string>();
+            condition.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            condition.ScenarioCondition = new ScenarioCondition();
+            Assert.Contains("ScenarioCondition", changed);
             condition.ScenarioCondition.Operand = _pump;
             Assert.Contains("SupplyPriority", condition.ConditionEquipmentProperties);
             condition.SelectedConditionEquipmentType = EquipmentType.Connection;
@@ -116,6 +120,12 @@ namespace Tests
             var series = model.PlotModel.Series.Cast<OxyPlot.Series.LineSeries>().ToList();
             Assert.Equal(new[] { "Total", "Active" }, series.Select(x => x.Title));
             Assert.Equal(new[] { 10.0, 20.0 }, series[1].Points.Select(x => x.Y));
+            // as the panel trims its oldest measurements
+            model.MeasurementPoints.RemoveAll(x => x.MeasureDate == now);
+            model.MeasurementPoints.Add(new MeasurementPoint(ElectricPower.Active, 40, now.AddSeconds(6)));
+            model.MeasurementPoints.Add(new MeasurementPoint(ElectricPower.Total, 30, now.AddSeconds(6)));
+            model.UpdateModel();
+            Assert.Equal(new[] { 20.0, 40.0 }, series[1].Points.Select(x => x.Y));
 
             string svg = Path.GetTempFileName(), pdf = Path.GetTempFileName();
             model.ExportToSVG(svg);

@@ -14,8 +14,8 @@ namespace UserControls
             if (targetType != typeof(String))
                 throw new InvalidOperationException("The target must be a String");
 
-            // Joins the list with a comma and a space, so ["a", "b"] shows as "a, b".
-            return String.Join(", ", ((List<String>)value).ToArray());
+            // Joins the list with semicolons, as ConvertBack splits it, so ["a", "b"] shows as "a;b".
+            return String.Join(";", ((List<String>)value).ToArray());
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -31,7 +31,7 @@ namespace UserControls
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
             double convertedVal = System.Convert.ToDouble(value, culture.NumberFormat);
-            double multiplierVal = Double.Parse(parameter as String, culture.NumberFormat);
+            double multiplierVal = parameter is String ? Double.Parse(parameter as String, culture.NumberFormat) : (double)parameter;
 			// Divides the parameter by the value, so parameter "200" with value 4 gives 50.
 			double val = multiplierVal / convertedVal;
 			return val;

@@ -8,11 +8,11 @@ namespace UserControls
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Adds the number in the parameter to a double value, so 10.0 with "2.5" gives 12.5;
-            // any other input yields null.
+            // Adds the number in the parameter, written as in XAML with a decimal point, to a
+            // double value, so 10.0 with "2.5" gives 12.5; any other input yields null.
             if (parameter is String && value is double)
             {
-                double val = (Double)value + Double.Parse(parameter.ToString());
+                double val = (Double)value + Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
                 return val;
             }
             return null;

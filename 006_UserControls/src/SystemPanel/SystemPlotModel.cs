@@ -82,12 +82,14 @@ namespace UserControls.SystemPanel
                 else
                 {
                     // An existing series gets only the newest point of its group, since earlier
-                    // points were added on previous calls.
+                    // points were added on previous calls, and drops its oldest points as the
+                    // group's oldest measurements are removed.
                     var lineSerie = PlotModel.Series[group.Key] as LineSeries;
                     if (lineSerie != null)
                     {
                         var last = group.Last();
                         lineSerie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(last.MeasureDate), last.EnergyValue));
+                        while (lineSerie.Points.Count > group.Count()) lineSerie.Points.RemoveAt(0);
                     }
                 }
             }

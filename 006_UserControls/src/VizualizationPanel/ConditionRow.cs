@@ -106,8 +106,7 @@ namespace UserControls.VizualizationPanel
             {
                 // Picking an operand on the newly assigned condition refreshes the names too.
                 _scenarioCondition.PropertyChanged -= ScenarioCondition_PropertyChanged;
-                _scenarioCondition = value;
-                _scenarioCondition.PropertyChanged += ScenarioCondition_PropertyChanged;
+                value.PropertyChanged += ScenarioCondition_PropertyChanged;
                 SetField(ref _scenarioCondition, value, () => ScenarioCondition);
                 // Property names are recomputed for the newly assigned condition.
                 UpdateConditionEquipmentProperties();

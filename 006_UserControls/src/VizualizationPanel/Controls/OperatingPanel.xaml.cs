@@ -399,8 +399,9 @@ namespace UserControls.VizualizationPanel.Controls
                 List<BuildingSystemView> bsViewList = new List<BuildingSystemView>();
 
                 // Resolves to the directory three levels above the working directory. For example,
-                // a working directory of R\P\bin\Debug gives R.
-                string userDirectory = Directory.GetParent(Directory.GetCurrentDirectory()).Parent.Parent.FullName;
+                // a working directory of R\P\bin\Debug gives R; with fewer levels the file is not
+                // found and the catch below logs it.
+                string userDirectory = Directory.GetParent(Directory.GetCurrentDirectory())?.Parent?.Parent?.FullName ?? string.Empty;
                 string confgFileName = Path.Combine(userDirectory, @"UserControls\VizualizationPanel\Config\Devices.xml");
 
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<BuildingSystemView>));
@@ -484,7 +485,10 @@ namespace UserControls.VizualizationPanel.Controls
                     canDesktop.Children.Remove(dpc);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Log.Write(LogLevel.ERROR, string.Format("Cannot delete device: {0}", ex.Message));
+            }
         }
     }
 }

@@ -49,7 +49,7 @@ namespace UserControls.VizualizationPanel.Controls
         {
             List<BuildingSystemView> data = new List<BuildingSystemView>();
 
-            string pathProj = Directory.GetParent(System.IO.Directory.GetCurrentDirectory()).Parent.Parent.FullName;
+            string pathProj = Directory.GetParent(System.IO.Directory.GetCurrentDirectory())?.Parent?.Parent?.FullName;
             string filePath = Path.Combine(Directory.GetCurrentDirectory(), "Config\\Devices.xml");
             XmlSerializer serializer = new XmlSerializer(typeof(List<BuildingSystemView>));
 
