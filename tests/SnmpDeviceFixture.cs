@@ -26,7 +26,7 @@ namespace Tests
 
         public SnmpDeviceFixture()
         {
-            string programFolder = Path.Combine(RepoRoot, "003_QualaDorWindows", "bin", "Debug", "net48");
+            string programFolder = Path.Combine(RepoRoot, "QualaDor.Windows", "bin", "Debug", "net48");
             Directory.CreateDirectory(programFolder);
             Directory.SetCurrentDirectory(programFolder);
             Device = new Agent(IPAddress.Parse(Address), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "values.txt"));

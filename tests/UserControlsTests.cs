@@ -137,7 +137,7 @@ namespace Tests
         [Fact]
         public void ShippedDevicesFileReadsAndEachDeviceFindsItsSystem()
         {
-            string file = Path.Combine(SnmpDeviceFixture.RepoRoot, "003_QualaDorWindows", "UserControls", "VizualizationPanel", "Config", "Devices.xml");
+            string file = Path.Combine(SnmpDeviceFixture.RepoRoot, "QualaDor.Windows", "UserControls", "VizualizationPanel", "Config", "Devices.xml");
             List<BuildingSystemView> views;
             using (XmlReader reader = XmlReader.Create(file, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
                 views = (List<BuildingSystemView>)new XmlSerializer(typeof(List<BuildingSystemView>)).Deserialize(reader);
