@@ -26,11 +26,11 @@ namespace BMS.Devices
         public SolarPanel()
         {}
 
-        public SolarPanel(string _name, string _type, double _power, string _buildingSystemType, double _effciency)
+        public SolarPanel(string _name, string _type, double _power, string _buildingSystemType, double _efficiency)
             : base(_name, _type, _power, _buildingSystemType)
         {
             // Assigned to the field directly, so no change notification fires during construction.
-            efficiency = _effciency;
+            efficiency = _efficiency;
         }
 
         /// <summary>

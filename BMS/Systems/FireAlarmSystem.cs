@@ -18,7 +18,7 @@ namespace BMS.Systems
         private int alarmSmokeRate = 1000;
         private int currentSmokeRate = 600;
         public event EventHandler<EventArgs> OnCurrentSmokeRateChanged;
-        public event EventHandler<EventArgs> OnAlarmSmokeRateTmpChanged;
+        public event EventHandler<EventArgs> OnAlarmSmokeRateChanged;
 
         public List<BuildingSystem> RelatedSystems { get; set; }
 
@@ -36,9 +36,9 @@ namespace BMS.Systems
                     return;
 
                 SetField(ref alarmSmokeRate, value, () => AlarmSmokeRate);
-                if (OnAlarmSmokeRateTmpChanged != null)
+                if (OnAlarmSmokeRateChanged != null)
                 {
-                    OnAlarmSmokeRateTmpChanged(this, new EventArgs());
+                    OnAlarmSmokeRateChanged(this, new EventArgs());
                 }
 
             }
@@ -72,14 +72,14 @@ namespace BMS.Systems
             RelatedSystems = new List<BuildingSystem>();
             // Both changes re-run the alarm check, so lowering the threshold below current smoke
             // can trigger an alarm.
-            OnAlarmSmokeRateTmpChanged += FireAlarmSystem_OnAlarmSmokeRateTmpChanged;
+            OnAlarmSmokeRateChanged += FireAlarmSystem_OnAlarmSmokeRateChanged;
             OnCurrentSmokeRateChanged += FireAlarmSystem_OnCurrentSmokeRateChanged;
         }
 
         public FireAlarmSystem(SupplyPriority priority) : base(priority)
         {
             RelatedSystems = new List<BuildingSystem>();
-            OnAlarmSmokeRateTmpChanged += FireAlarmSystem_OnAlarmSmokeRateTmpChanged;
+            OnAlarmSmokeRateChanged += FireAlarmSystem_OnAlarmSmokeRateChanged;
             OnCurrentSmokeRateChanged += FireAlarmSystem_OnCurrentSmokeRateChanged;
         }
 
@@ -88,7 +88,7 @@ namespace BMS.Systems
             AlarmHandler(10);
         }
 
-        private void FireAlarmSystem_OnAlarmSmokeRateTmpChanged(object sender, EventArgs e)
+        private void FireAlarmSystem_OnAlarmSmokeRateChanged(object sender, EventArgs e)
         {
             AlarmHandler(10);
         }

@@ -17,8 +17,8 @@ namespace BMS.Systems
         private int desiredCO2Concentration = 800;
         private int currentCO2Concentration;
 
-        public event EventHandler<EventArgs> OnCurrentTmpChanged;
-        public event EventHandler<EventArgs> OnDesiredTmpChanged;
+        public event EventHandler<EventArgs> OnCurrentTemperatureChanged;
+        public event EventHandler<EventArgs> OnDesiredTemperatureChanged;
 
         public event EventHandler<EventArgs> OnCurrentCO2Changed;
         public event EventHandler<EventArgs> OnDesiredCO2Changed;
@@ -36,8 +36,8 @@ namespace BMS.Systems
                 SetField(ref desiredTemperature, value, () => DesiredTemperature);
 
                 // The event fires after the field is set, so handlers read the new value.
-                if (OnDesiredTmpChanged != null)
-                    OnDesiredTmpChanged(this, new EventArgs());
+                if (OnDesiredTemperatureChanged != null)
+                    OnDesiredTemperatureChanged(this, new EventArgs());
 
             }
         }
@@ -52,8 +52,8 @@ namespace BMS.Systems
             {
                 SetField(ref currentTemperature, value, () => CurrentTemperature);
 
-                if (OnCurrentTmpChanged != null)
-                    OnCurrentTmpChanged(this, new EventArgs());
+                if (OnCurrentTemperatureChanged != null)
+                    OnCurrentTemperatureChanged(this, new EventArgs());
             }
         }
 
@@ -106,8 +106,8 @@ namespace BMS.Systems
             OnCurrentCO2Changed += ConcentrationHandler;
             OnDesiredCO2Changed += ConcentrationHandler;
 
-            OnDesiredTmpChanged += TemperatureHandler;
-            OnCurrentTmpChanged += TemperatureHandler;
+            OnDesiredTemperatureChanged += TemperatureHandler;
+            OnCurrentTemperatureChanged += TemperatureHandler;
 
         }
 
