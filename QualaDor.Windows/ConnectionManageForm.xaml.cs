@@ -119,7 +119,7 @@ namespace QualaDor.Windows
             // tick; it is restarted only after the update finishes.
             this.timer.Stop();
 
-            if (this.Connection.SelectedSNMProperty != null)
+            if (this.Connection.SelectedSNMPProperty != null)
             {   
                 // The continuation restarts the timer even if UpdateModel throws, so polling keeps
                 // going after a failed read, but not once the window has closed.
@@ -168,7 +168,7 @@ namespace QualaDor.Windows
 
             // The leaf's Uid is its full OID, which is matched against the connection's
             // properties; with no match the selection becomes null and polling pauses.
-            this.Connection.SelectedSNMProperty = this.Connection.ConnectionProperties.OfType<SNMPProperty>().Where(x => x.OID == trvItem.Uid).FirstOrDefault();
+            this.Connection.SelectedSNMPProperty = this.Connection.ConnectionProperties.OfType<SNMPProperty>().Where(x => x.OID == trvItem.Uid).FirstOrDefault();
         }
 
         private void tbGet_PreviewMouseDown(object sender, MouseButtonEventArgs e)

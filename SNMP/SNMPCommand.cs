@@ -11,7 +11,7 @@ namespace SNMP
     public class SNMPCommand : IAction
     {
         /// <summary>
-        /// Gets or sets the name of this Commad
+        /// Gets or sets the name of this Command
         /// </summary>
         public string Name { get; set; }
 

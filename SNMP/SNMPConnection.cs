@@ -37,7 +37,7 @@ namespace SNMP
                 switch (columnName)
                 {
                     case String fn when fn == InterfaceLibrary.Adapters.ExpressionAdapter.GetPropertyName<SNMPConnection>(x => x.StringIPAddress):
-                        if ((object)IPAddress == (object)IPAddress.None)
+                        if (IPAddress == IPAddress.None)
                         {
                             result = "IP address is not valid";
                             if (!ValidationErrors.ContainsKey(columnName))
@@ -52,12 +52,12 @@ namespace SNMP
                         // The property is found by its column name. Convert.ToString(null) gives
                         // an empty string, so null and empty are both reported. RootOID and
                         // RootNodeName never return null, so for those only an empty string fails.
-                        PropertyInfo property_ = this.GetType().GetProperty(columnName);
-                        if (string.IsNullOrEmpty(Convert.ToString(property_.GetValue(this))))
+                        PropertyInfo property = this.GetType().GetProperty(columnName);
+                        if (string.IsNullOrEmpty(Convert.ToString(property.GetValue(this))))
                         {
                             // Error keys here are column names. ValidateChildProperties adds keys
                             // by OID, and IsValid is true only when both kinds are gone.
-                            result = String.Format("{0} is not valid", property_.Name);
+                            result = String.Format("{0} is not valid", property.Name);
                             if (!ValidationErrors.ContainsKey(columnName))
                                 ValidationErrors.Add(columnName, result);
                         }
@@ -422,7 +422,7 @@ namespace SNMP
                 SetField(ref snmpCommands, value, () => SNMPCommands);
             }
         }
-        public SNMPProperty SelectedSNMProperty
+        public SNMPProperty SelectedSNMPProperty
         {
             get
             {
@@ -436,7 +436,7 @@ namespace SNMP
             }
             set
             {
-                SetField(ref selectedSNMPProperty, value, () => SelectedSNMProperty);
+                SetField(ref selectedSNMPProperty, value, () => SelectedSNMPProperty);
             }
         }
         public List<SNMPProperty> Alarms
@@ -637,11 +637,10 @@ namespace SNMP
             int currentExternalValueIndex = 1;
             foreach (SNMPCommand command in GetCommandsFromFile("ExternalValues.csv"))
             {
-                SNMPCommand currentCommand = command;
                 ExternalValue currentValue = new ExternalValue();
 
                 currentValue.Name = String.Format("External value {0}", currentExternalValueIndex);
-                currentValue.SetCommand = currentCommand;
+                currentValue.SetCommand = command;
                 ExternalValues.Add(currentValue);
                 currentExternalValueIndex++;
             }
@@ -650,27 +649,26 @@ namespace SNMP
             // field is null, and anything added to that list would be lost.
             BinaryOutputs = new List<BinaryOutput>();
             int currentBinaryOutputIndex = 1;
-            BinaryOutput currentValue_ = null;
+            BinaryOutput currentOutput = null;
             foreach (SNMPCommand command in GetCommandsFromFile("BinaryOutputs.csv"))
             {
-                SNMPCommand currentCommand = command;
                 // Rows come in pairs: an odd row is the set command and the next even row is the
                 // reset. An output is added only when its reset row arrives, so an unpaired last
                 // row is dropped.
                 if (currentBinaryOutputIndex % 2 == 1)
                 {
-                    currentValue_ = new BinaryOutput();
+                    currentOutput = new BinaryOutput();
                     // (index - 1) / 2 numbers the pairs from zero: rows 1-2 give "Binary output 0"
                     // and rows 3-4 give "Binary output 1".
-                    currentValue_.Name = String.Format("Binary output {0}", (currentBinaryOutputIndex - 1) / 2);
-                    currentValue_.SetCommand = currentCommand;
+                    currentOutput.Name = String.Format("Binary output {0}", (currentBinaryOutputIndex - 1) / 2);
+                    currentOutput.SetCommand = command;
                 }
                 else
-                    if (currentValue_ != null)
+                    if (currentOutput != null)
                 {
-                    currentValue_.ResetCommand = currentCommand;
+                    currentOutput.ResetCommand = command;
 
-                    BinaryOutputs.Add(currentValue_);
+                    BinaryOutputs.Add(currentOutput);
                 }
                 currentBinaryOutputIndex++;
             }
@@ -699,25 +697,25 @@ namespace SNMP
                         // skipped without a message.
                         if (fields.Length == 5)
                         {
-                            SNMPCommand temp = new SNMPCommand(ActionArgumentProperty, ActionCommandProperty);
+                            SNMPCommand command = new SNMPCommand(ActionArgumentProperty, ActionCommandProperty);
 
-                            temp.HEXCommand = fields[0];
+                            command.HEXCommand = fields[0];
                             {
                                 int decCommand;
                                 // A decimal field that does not parse leaves that command value at
                                 // its default.
                                 if (int.TryParse(fields[1], out decCommand))
-                                    temp.DECCommand = decCommand;
+                                    command.DECCommand = decCommand;
                             }
-                            temp.Name = fields[2];
-                            temp.HEXCommandArgument = fields[3];
+                            command.Name = fields[2];
+                            command.HEXCommandArgument = fields[3];
                             {
                                 int decCommandArgument;
                                 if (int.TryParse(fields[4], out decCommandArgument))
-                                    temp.DECCommandArgument = decCommandArgument;
+                                    command.DECCommandArgument = decCommandArgument;
                             }
 
-                            snmpCommands.Add(temp);
+                            snmpCommands.Add(command);
                         }
                     }
                 }
@@ -756,8 +754,7 @@ namespace SNMP
                     // and ActionCommandProperty, which SortNodes may swap for the table entries.
                     SortNodes(Entities, rootNodeName, rootOIDAddress);
                     InitCommands();
-                    bool succLogIn = LogIn();
-                    if (succLogIn)
+                    if (LogIn())
                     {
                         // This runs while IsConnected is still false, so the getter does not read
                         // the device. It resets the cached mode to Off, and the setter then sees
@@ -814,9 +811,9 @@ namespace SNMP
                         foreach (PropertyInfo info in GetType().GetProperties())
                         {
                             // Reading each SNMPProperty property through reflection creates the
-                            // lazy defaults. SelectedSNMProperty is skipped because it can be null
+                            // lazy defaults. SelectedSNMPProperty is skipped because it can be null
                             // here.
-                            if (info.PropertyType == typeof(SNMPProperty) && info.Name != ExpressionAdapter.GetPropertyName<SNMPProperty>(() => SelectedSNMProperty))
+                            if (info.PropertyType == typeof(SNMPProperty) && info.Name != ExpressionAdapter.GetPropertyName<SNMPProperty>(() => SelectedSNMPProperty))
                             {
                                 SNMPProperty argSNMPProperty = info.GetValue(this) as SNMPProperty;
                                 // When a table entry has the same name as a fixed property, it
@@ -841,14 +838,14 @@ namespace SNMP
             // Reads the mode from the controller and, through the getter, records any change since
             // the last read.
             this.ControllerMode = ControllerMode;
-            SelectedSNMProperty.RefreshValue();
+            SelectedSNMPProperty.RefreshValue();
             // The selected property must be set before this call. Its refreshed value is copied
             // into the list entry of the same name so both show the same reading.
             var connectionProperty = ConnectionProperties.
-                Where(x => x.Name == SelectedSNMProperty.Name).FirstOrDefault();
+                Where(x => x.Name == SelectedSNMPProperty.Name).FirstOrDefault();
             if (connectionProperty != null)
             {
-                connectionProperty.Value = SelectedSNMProperty.Value;
+                connectionProperty.Value = SelectedSNMPProperty.Value;
             }
         }
         void ValidateChildProperties(object sender, PropertyChangedEventArgs e)

@@ -83,7 +83,7 @@ namespace Tests
         {
             var connection = _device.Started();
             _device.Device.Values[SnmpDeviceFixture.Root + "1.8202.0"] = new Lextm.SharpSnmpLib.Integer32(77);
-            connection.SelectedSNMProperty = connection.ConnectionProperties.OfType<SNMPProperty>().Single(x => x.Name == "vfActivePower");
+            connection.SelectedSNMPProperty = connection.ConnectionProperties.OfType<SNMPProperty>().Single(x => x.Name == "vfActivePower");
             connection.UpdateModel();
             Assert.Equal("77", connection.ConnectionProperties.Single(x => x.Name == "vfActivePower").Value);
 

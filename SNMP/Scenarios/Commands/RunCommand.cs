@@ -69,7 +69,7 @@ namespace SNMP.Scenarios.Commands
         public RunCommand() { }
 
         /// <summary>
-        /// Constructor of command for run commnad
+        /// Constructor of command for run command
         /// </summary>
         /// <param name="connection"></param>
         /// <param name="firstParam">SNMP command, which should be run</param>
@@ -81,7 +81,7 @@ namespace SNMP.Scenarios.Commands
 
         #endregion
 
-        #region Supported votes
+        #region Supported methods
 
         public void Execute()
         {
@@ -114,6 +114,6 @@ namespace SNMP.Scenarios.Commands
             return result;
         }
 
-        #endregion Supported votes
+        #endregion Supported methods
     }
 }

@@ -40,7 +40,7 @@ namespace SNMP.Scenarios.Commands
 		#region Supported methods
 		public void Execute()
 		{
-			short tmp;
+			short newValue;
 
 			// Any exception in this block is discarded, so Execute never throws to its caller.
 			try
@@ -48,11 +48,11 @@ namespace SNMP.Scenarios.Commands
 				// The value is converted to text and then parsed, so both 123 and "123" are
 				// accepted. Non-numeric text, or a number outside the short range such as 40000,
 				// leaves Value unchanged and sends nothing.
-				if (short.TryParse(System.Convert.ToString(SecondParameter.Value), out tmp))
+				if (short.TryParse(System.Convert.ToString(SecondParameter.Value), out newValue))
 				{
 					// Value keeps the parsed number even when the connection is not listening. The
 					// ±32000 clamp is applied by ExternalValue, not here.
-					Value = tmp;
+					Value = newValue;
 
 					if (Connection.IsListening)
 					{
