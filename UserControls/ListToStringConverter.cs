@@ -24,8 +24,7 @@ namespace UserControls
                 throw new InvalidOperationException("The target must be a String");
 
             // Splits on semicolons and drops empty entries, so "a;;b" becomes ["a", "b"].
-            String[] Keywords = ((String)value).Split(new Char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            return Keywords.ToList();
+            return ((String)value).Split(new Char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
     }
 }

@@ -24,8 +24,7 @@ namespace UserControls
             {
                 multiplierVal = (double)parameter;
             }
-            double val = convertedVal*multiplierVal;
-            return val;
+            return convertedVal*multiplierVal;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -33,8 +32,7 @@ namespace UserControls
             double convertedVal = System.Convert.ToDouble(value, culture.NumberFormat);
             double multiplierVal = parameter is String ? Double.Parse(parameter as String, culture.NumberFormat) : (double)parameter;
 			// Divides the parameter by the value, so parameter "200" with value 4 gives 50.
-			double val = multiplierVal / convertedVal;
-			return val;
+			return multiplierVal / convertedVal;
 		}
 
 		#endregion

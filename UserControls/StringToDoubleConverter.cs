@@ -12,8 +12,7 @@ namespace UserControls
             // double value, so 10.0 with "2.5" gives 12.5; any other input yields null.
             if (parameter is String && value is double)
             {
-                double val = (Double)value + Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
-                return val;
+                return (Double)value + Double.Parse(parameter.ToString(), CultureInfo.InvariantCulture);
             }
             return null;
         }

@@ -74,9 +74,8 @@ namespace UserControls.SystemPanel
                 {
                     // The title is the ElectricPower name for the group ID. A new series takes
                     // every point of its group at once.
-                    LineSeries lineSerie = new LineSeries { StrokeThickness = 2, MarkerSize = 3, CanTrackerInterpolatePoints = false, Title = ((ElectricPower)Enum.Parse(typeof(ElectricPower), group.Key.ToString())).ToString() };
-                    var pointsList = group.ToList();
-                    pointsList.ForEach(d => lineSerie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(d.MeasureDate), d.EnergyValue)));
+                    LineSeries lineSerie = new LineSeries { StrokeThickness = 2, MarkerSize = 3, CanTrackerInterpolatePoints = false, Title = ((ElectricPower)group.Key).ToString() };
+                    group.ToList().ForEach(d => lineSerie.Points.Add(new DataPoint(DateTimeAxis.ToDouble(d.MeasureDate), d.EnergyValue)));
                     PlotModel.Series.Add(lineSerie);
                 }
                 else

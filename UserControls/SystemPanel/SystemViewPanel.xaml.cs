@@ -35,7 +35,7 @@ namespace UserControls.SystemPanel
             // ms.
             if (stopwatch.ElapsedMilliseconds >= lastUpdateMilliSeconds + refreshTime)
             {
-                var system = (this.DataContext as BuildingSystem);
+                var system = this.DataContext as BuildingSystem;
                 DateTime now = DateTime.Now;
                 // Both points share one timestamp, so the Active and Total series stay aligned in
                 // time.
@@ -83,8 +83,7 @@ namespace UserControls.SystemPanel
             dlg.CheckPathExists = true;
             if (dlg.ShowDialog() == true)
             {
-                string filename = dlg.FileName;
-                model.ExportToPDF(filename);
+                model.ExportToPDF(dlg.FileName);
             }
         }
 
@@ -97,8 +96,7 @@ namespace UserControls.SystemPanel
             dlg.CheckPathExists = true;
             if (dlg.ShowDialog() == true)
             {
-                string filename = dlg.FileName;
-                model.ExportToSVG(filename);
+                model.ExportToSVG(dlg.FileName);
             }
         }
     }

@@ -115,7 +115,7 @@ namespace UserControls.VizualizationPanel
 
         public ConditionRow(BuildingManagementSystem buildingManagementSystem)
         {
-            _buildingManagementSystem = (BuildingManagementSystem)buildingManagementSystem;
+            _buildingManagementSystem = buildingManagementSystem;
             // Set through the property so both lists are filled at construction, starting with the
             // first enum value.
             SelectedConditionEquipmentType = ConditionEquipmentTypes.FirstOrDefault();
@@ -183,7 +183,7 @@ namespace UserControls.VizualizationPanel
                         // another type, leaves the list empty.
                         if (connection != null)
                         {
-                            (ScenarioCondition.Operand as IConnection).ConnectionProperties.ToList().ForEach(property => ConditionEquipmentProperties.Add(property.Name));
+                            connection.ConnectionProperties.ToList().ForEach(property => ConditionEquipmentProperties.Add(property.Name));
                         }
                         break;
                     case EquipmentType.BMS:

@@ -26,10 +26,8 @@ namespace UserControls.VizualizationPanel.Controls
             var userControl = sender as DevicePanelControl;
             if (userControl != null && e.LeftButton == MouseButtonState.Pressed)
             {
-                // Package the data.
-                var data = userControl as DevicePanelControl;
-                // Inititate the drag-and-drop operation.
-                DragDrop.DoDragDrop(userControl, data, DragDropEffects.Move);
+                // Initiate the drag-and-drop operation.
+                DragDrop.DoDragDrop(userControl, userControl, DragDropEffects.Move);
             }
         }
     }

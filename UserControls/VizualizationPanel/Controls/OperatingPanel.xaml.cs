@@ -30,7 +30,7 @@ namespace UserControls.VizualizationPanel.Controls
 
     public partial class OperatingPanel : UserControl, INotifyPropertyChanged
     {
-        private BMS.Abstract.Device _selectedDevicePanelControl;
+        private BMS.Abstract.Device _selectedDevice;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -41,16 +41,16 @@ namespace UserControls.VizualizationPanel.Controls
             set { this.DataContext = value; }
         }
 
-        public BMS.Abstract.Device SelectedDevicePanelControl
+        public BMS.Abstract.Device SelectedDevice
         {
             get
             {
-                return _selectedDevicePanelControl;
+                return _selectedDevice;
             }
             set
             {
-                _selectedDevicePanelControl = value;
-                if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(ExpressionAdapter.GetPropertyName<Device>(() => SelectedDevicePanelControl)));
+                _selectedDevice = value;
+                if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(ExpressionAdapter.GetPropertyName<Device>(() => SelectedDevice)));
             }
         }
 
@@ -249,7 +249,7 @@ namespace UserControls.VizualizationPanel.Controls
 
             if (dpc.IsSelected)
             {
-                SelectedDevicePanelControl = null;
+                SelectedDevice = null;
                 dpc.IsSelected = false;
                 dpc.borDeviceBorder.BorderThickness = new Thickness(2);
             }
@@ -268,7 +268,7 @@ namespace UserControls.VizualizationPanel.Controls
                 dpc.IsSelected = true;
                 dpc.borDeviceBorder.BorderThickness = new Thickness(3);
 
-                SelectedDevicePanelControl = device;
+                SelectedDevice = device;
             }
         }
 
@@ -279,8 +279,8 @@ namespace UserControls.VizualizationPanel.Controls
                 DevicePanelControl dpc = canDesktop.Children.OfType<DevicePanelControl>().Where(x => x.IsSelected).FirstOrDefault();
                 if (dpc != null)
                 {
-                    Device trendItem = dpc.DataContext as Device;
-                    this.BMS.DeleteDevice(trendItem.ID);
+                    Device device = dpc.DataContext as Device;
+                    this.BMS.DeleteDevice(device.ID);
                     // Controls loaded from the BMS have no removal handler, so they are removed
                     // here explicitly.
                     canDesktop.Children.Remove(dpc);
@@ -332,11 +332,11 @@ namespace UserControls.VizualizationPanel.Controls
             if (dgrScenarioPredicates.SelectedItem != null)
             {
                 ScenarioPredicateWrapper predicateWrapper = dgrScenarioPredicates.SelectedItem as ScenarioPredicateWrapper;
-                ScenarioEditForm browser = Application.Current.Windows.OfType<ScenarioEditForm>().Where(x => x.ScenarioPredicateWrapper.PredicateID == predicateWrapper.PredicateID).FirstOrDefault();
+                ScenarioEditForm openForm = Application.Current.Windows.OfType<ScenarioEditForm>().Where(x => x.ScenarioPredicateWrapper.PredicateID == predicateWrapper.PredicateID).FirstOrDefault();
 
-                if (browser != null)
+                if (openForm != null)
                 {
-                    browser.Activate();
+                    openForm.Activate();
                 }
                 else
                 {
@@ -402,7 +402,7 @@ namespace UserControls.VizualizationPanel.Controls
                 // a working directory of R\P\bin\Debug gives R; with fewer levels the file is not
                 // found and the catch below logs it.
                 string userDirectory = Directory.GetParent(Directory.GetCurrentDirectory())?.Parent?.Parent?.FullName ?? string.Empty;
-                string confgFileName = Path.Combine(userDirectory, @"UserControls\VizualizationPanel\Config\Devices.xml");
+                string configFileName = Path.Combine(userDirectory, @"UserControls\VizualizationPanel\Config\Devices.xml");
 
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<BuildingSystemView>));
                 try
@@ -419,7 +419,7 @@ namespace UserControls.VizualizationPanel.Controls
                     // FileMode.Open throws if the file is missing. The catch below logs it, and no
                     // device controls are shown. The scenario wrappers were added before this
                     // point, so they are kept.
-                    using (FileStream fs = new FileStream(confgFileName, FileMode.Open))
+                    using (FileStream fs = new FileStream(configFileName, FileMode.Open))
                     using (XmlReader reader = XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
                     {
                         bsViewList = (List<BuildingSystemView>)xmlSerializer.Deserialize(reader);
@@ -465,7 +465,7 @@ namespace UserControls.VizualizationPanel.Controls
                 {
                     // Any failure in this block lands here, including one while building the
                     // controls, and only a log entry is written.
-                    Log.Write(LogLevel.ERROR, string.Format("Cannot read config file: {0}. Try to remove the file and program will re-create it.", confgFileName));
+                    Log.Write(LogLevel.ERROR, string.Format("Cannot read config file: {0}. Try to remove the file and program will re-create it.", configFileName));
                 }
             }
         }

@@ -49,7 +49,6 @@ namespace UserControls.VizualizationPanel.Controls
         {
             List<BuildingSystemView> data = new List<BuildingSystemView>();
 
-            string pathProj = Directory.GetParent(System.IO.Directory.GetCurrentDirectory())?.Parent?.Parent?.FullName;
             string filePath = Path.Combine(Directory.GetCurrentDirectory(), "Config\\Devices.xml");
             XmlSerializer serializer = new XmlSerializer(typeof(List<BuildingSystemView>));
 
@@ -90,33 +89,33 @@ namespace UserControls.VizualizationPanel.Controls
 
         /// <summary>
         /// Only the electric and load groups are added to the result. The load group holds four
-        /// NORMAL and four IMPORTANT consumers.
+        /// Average and four High priority consumers.
         /// </summary>
         private static List<BuildingSystemView> CreateDefaultToolboxList()
         {
             List<BuildingSystemView> baseList = new List<BuildingSystemView>();
-            BuildingSystemView grid = new BuildingSystemView() { Name = "Fire Alarm Devices" };
+            BuildingSystemView fireAlarm = new BuildingSystemView() { Name = "Fire Alarm Devices" };
 
-            BuildingSystemView gen = new BuildingSystemView() { Name = "Electric System Devices" };
-            gen.Devices.Add(new GenSet("GEP 200", "Caterpillar Gen-set", 160, typeof(ElectricSystem).Name, 20));
-            gen.Devices.Add(new PowerGrid("Transformator", "Transformator", 250, typeof(ElectricSystem).Name, 0));
+            BuildingSystemView electric = new BuildingSystemView() { Name = "Electric System Devices" };
+            electric.Devices.Add(new GenSet("GEP 200", "Caterpillar Gen-set", 160, typeof(ElectricSystem).Name, 20));
+            electric.Devices.Add(new PowerGrid("Transformator", "Transformator", 250, typeof(ElectricSystem).Name, 0));
 
-            BuildingSystemView gas = new BuildingSystemView() { Name = "HVAC Devices" };
+            BuildingSystemView hvac = new BuildingSystemView() { Name = "HVAC Devices" };
 
-            BuildingSystemView lds = new BuildingSystemView() { Name = "Load Devices" };
+            BuildingSystemView loads = new BuildingSystemView() { Name = "Load Devices" };
 
             //Consumers
-            lds.Devices.Add(new PowerConsumer("X1", "Load  kW", 45, typeof(LoadSystem).Name, SupplyPriority.Average));
-            lds.Devices.Add(new PowerConsumer("X2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.Average));
-            lds.Devices.Add(new PowerConsumer("X3", "Load  kW", 25, typeof(LoadSystem).Name, SupplyPriority.Average));
-            lds.Devices.Add(new PowerConsumer("X4", "Load  kW", 15, typeof(LoadSystem).Name, SupplyPriority.Average));
-            lds.Devices.Add(new PowerConsumer("Y1", "Load  kW", 35, typeof(LoadSystem).Name, SupplyPriority.High));
-            lds.Devices.Add(new PowerConsumer("Y2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.High));
-            lds.Devices.Add(new PowerConsumer("Y3", "Load  kW", 100, typeof(LoadSystem).Name, SupplyPriority.High));
-            lds.Devices.Add(new PowerConsumer("Y4", "Load  kW", 80, typeof(LoadSystem).Name, SupplyPriority.High));
+            loads.Devices.Add(new PowerConsumer("X1", "Load  kW", 45, typeof(LoadSystem).Name, SupplyPriority.Average));
+            loads.Devices.Add(new PowerConsumer("X2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.Average));
+            loads.Devices.Add(new PowerConsumer("X3", "Load  kW", 25, typeof(LoadSystem).Name, SupplyPriority.Average));
+            loads.Devices.Add(new PowerConsumer("X4", "Load  kW", 15, typeof(LoadSystem).Name, SupplyPriority.Average));
+            loads.Devices.Add(new PowerConsumer("Y1", "Load  kW", 35, typeof(LoadSystem).Name, SupplyPriority.High));
+            loads.Devices.Add(new PowerConsumer("Y2", "Load  kW", 20, typeof(LoadSystem).Name, SupplyPriority.High));
+            loads.Devices.Add(new PowerConsumer("Y3", "Load  kW", 100, typeof(LoadSystem).Name, SupplyPriority.High));
+            loads.Devices.Add(new PowerConsumer("Y4", "Load  kW", 80, typeof(LoadSystem).Name, SupplyPriority.High));
 
-            baseList.Add(gen);
-            baseList.Add(lds);
+            baseList.Add(electric);
+            baseList.Add(loads);
 
             return baseList;
         }

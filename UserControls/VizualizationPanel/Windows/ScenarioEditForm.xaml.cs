@@ -23,7 +23,6 @@ namespace UserControls.VizualizationPanel.Windows
     public partial class ScenarioEditForm : Window, INotifyPropertyChanged
     {
         private ScenarioPredicateWrapper _scenarioPredicateWrapper;
-        private ScenarioPredicateWrapper temp;
 
 
         public ScenarioPredicateWrapper ScenarioPredicateWrapper
@@ -132,7 +131,7 @@ namespace UserControls.VizualizationPanel.Windows
                             cbActionCommand.SelectedIndex = comIndex;
                             break;
 
-                        case 3: //ActionEquipmentCommandParamerers
+                        case 3: //ActionEquipmentCommandParameters
                             // The index set here is written back through the SelectedItem binding
                             // as the command's FirstParameter.
                             var cbActionEquipmentCommandParameter = this.FindVisualChild<ComboBox>(cell, "cbActionEquipmentCommandParameter");
