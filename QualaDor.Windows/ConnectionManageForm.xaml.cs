@@ -40,14 +40,14 @@ namespace QualaDor.Windows
 
         #region Constructors
 
-        public ConnectionManageForm(SNMPConnection realDevice)
+        public ConnectionManageForm(SNMPConnection connection)
         {
             this.InitializeComponent();
 
             this.dgExternalValues.Items.Clear();
             this.dgBinaryOutputs.Items.Clear();
 
-            this.Connection = realDevice;
+            this.Connection = connection;
             this.cancelTokenSource = new CancellationTokenSource();
             this.Loaded += new RoutedEventHandler(this.Window_Loaded);
         }
@@ -65,11 +65,11 @@ namespace QualaDor.Windows
            if (this.Connection.IsConnected)
            {     
                this.LayoutRoot.DataContext = this.Connection;
-               TreeViewItem trvIem = new TreeViewItem();
+               TreeViewItem rootItem = new TreeViewItem();
                // The tree is built only after a successful Start, because Entities, RootNodeName
                // and RootOID come from the started connection.
-               this.MakeTreeView(this.Connection.Entities, ref trvIem, this.Connection.RootNodeName, this.Connection.RootOID);
-               this.TreeGet.Items.Add(trvIem);
+               this.MakeTreeView(this.Connection.Entities, ref rootItem, this.Connection.RootNodeName, this.Connection.RootOID);
+               this.TreeGet.Items.Add(rootItem);
 
                this.timer = new DispatcherTimer();
                this.timer.Interval = TimeSpan.FromMilliseconds(RefreshTime);
@@ -104,9 +104,9 @@ namespace QualaDor.Windows
         {
             // Nudging the offset and setting it back makes the popup recompute its position, so it
             // follows the window when it is moved.
-            double c = this.PopupGet.HorizontalOffset;
-            this.PopupGet.HorizontalOffset = c + 1.0d;
-            this.PopupGet.HorizontalOffset = c;
+            double offset = this.PopupGet.HorizontalOffset;
+            this.PopupGet.HorizontalOffset = offset + 1.0d;
+            this.PopupGet.HorizontalOffset = offset;
         }
 
         #endregion 
@@ -140,17 +140,15 @@ namespace QualaDor.Windows
             item.Uid = rootOID;
             item.Header = rootNode;
 
-            var entity = tree;
-
             foreach (IEntity childNode in tree.Where(x => x.Parent == rootNode))
             {
-                TreeViewItem children = new TreeViewItem { Header = childNode.Name };
-                children.Uid = item.Uid + "." + Convert.ToString(childNode.Value);
-                item.Items.Add(children);
+                TreeViewItem child = new TreeViewItem { Header = childNode.Name };
+                child.Uid = item.Uid + "." + Convert.ToString(childNode.Value);
+                item.Items.Add(child);
 
                 // Entities whose Parent is the current node are dropped from the list passed down,
                 // so each level searches a smaller list.
-                this.MakeTreeView(entity.Where(x => x.Parent != rootNode).ToList(), ref children, childNode.Name, children.Uid);
+                this.MakeTreeView(tree.Where(x => x.Parent != rootNode).ToList(), ref child, childNode.Name, child.Uid);
             }
         }
 

@@ -189,15 +189,14 @@ namespace QualaDor.Windows
             bool result = false;
             if (!String.IsNullOrEmpty(filePath))
             {
-                // Serialize a single BSC, into memory first, so the file is rewritten only once
+                // Serialize the object into memory first, so the file is rewritten only once
                 // serialization has succeeded
-                Stream stream;
                 BinaryFormatter binaryFormatter = new BinaryFormatter();
-                stream = new MemoryStream();
+                MemoryStream stream = new MemoryStream();
                 try
                 {
                     binaryFormatter.Serialize(stream, serializedObject);
-                    File.WriteAllBytes(filePath, ((MemoryStream)stream).ToArray());
+                    File.WriteAllBytes(filePath, stream.ToArray());
                     result = true;
                 }
                 catch (SerializationException serEx)
@@ -414,30 +413,30 @@ namespace QualaDor.Windows
             }
         }
 
-        private void DeleteConnectionHandler(object realDeviceId)
+        private void DeleteConnectionHandler(object connectionId)
         {
-            IConnection d = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)realDeviceId).FirstOrDefault();
-            if (d != null)
-                if (MessageBox.Show($"Do you want to delete {d.Name}?", "Confirm Delete", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+            IConnection connection = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)connectionId).FirstOrDefault();
+            if (connection != null)
+                if (MessageBox.Show($"Do you want to delete {connection.Name}?", "Confirm Delete", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
-                    BuildingManagementSystem.Connections.Remove(d);
+                    BuildingManagementSystem.Connections.Remove(connection);
                     //Update stabla "Connections"
                     trviConnections.Items.Refresh();
                     trviAlarmConnections.Items.Refresh();
             }
         }
 
-        private void ManageConnectionHandler(object realDeviceId)
+        private void ManageConnectionHandler(object connectionId)
         {
             try
             {
-                ConnectionManageForm manageconnectionform = Application.Current.Windows.OfType<ConnectionManageForm>().Where(x => x.Connection.ID == (Guid)realDeviceId).FirstOrDefault();
+                ConnectionManageForm manageconnectionform = Application.Current.Windows.OfType<ConnectionManageForm>().Where(x => x.Connection.ID == (Guid)connectionId).FirstOrDefault();
                 if (manageconnectionform != null)
                 {
                     manageconnectionform.Activate();
                     return;
                 }
-                IConnection connection = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)realDeviceId).FirstOrDefault();
+                IConnection connection = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)connectionId).FirstOrDefault();
                 if (connection is SNMPConnection)
                 {
                     manageconnectionform = new ConnectionManageForm(connection as SNMPConnection);
@@ -495,7 +494,7 @@ namespace QualaDor.Windows
                             }
                         }
                     }
-                    var alarmProperties = connection.ConnectionProperties.Where(x => x.Name.Contains("tAlarmText"));
+                    var alarmProperties = connection.ConnectionProperties.Where(x => x.Name.Contains(SNMPConnection.trapAlarmsName));
                     foreach (var alarmProperty in alarmProperties)
                         AddPropertyToRefresh(alarmProperty, connection, ref _alarmsPropertiesToRefresh);
 
@@ -522,8 +521,7 @@ namespace QualaDor.Windows
                 {
                     if(t.Result)
                     {
-                        var preds = BuildingManagementSystem.ScenarioPredicates;
-                        foreach (var predicate in preds)
+                        foreach (var predicate in BuildingManagementSystem.ScenarioPredicates)
                         {
                             cancelTokenSource.Token.ThrowIfCancellationRequested();
                             BuildingManagementSystem.ExecuteActions(predicate);
@@ -535,7 +533,7 @@ namespace QualaDor.Windows
             });
         }
 
-        private async void StopListeningHandler(object realDeviceId)
+        private async void StopListeningHandler(object connectionId)
         {
             await Task.Factory.StartNew(() =>
             {
@@ -547,7 +545,7 @@ namespace QualaDor.Windows
                             return;
                         _removePropertiesToRefreshFlag = true;
                     }
-                    IConnection connection = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)realDeviceId).FirstOrDefault();
+                    IConnection connection = BuildingManagementSystem.Connections.Where(x => x.ID == (Guid)connectionId).FirstOrDefault();
                     if (connection != null)
                     {
                         if (connection.IsListening)
@@ -590,19 +588,19 @@ namespace QualaDor.Windows
         #region Async method
         private void timer_Tick(object state)
         {
-            int v = _currentRefreshThreads;
+            int refreshThreads = _currentRefreshThreads;
             bool lockTaken = false;
             try
             {
                 Monitor.Enter(_objPropertiesLock, ref lockTaken);
-                v = _currentRefreshThreads;
+                refreshThreads = _currentRefreshThreads;
             }
             finally
             {
                 if (lockTaken)
                     Monitor.Exit(_objPropertiesLock);
             }
-            if (v < _maxRefreshThreads)
+            if (refreshThreads < _maxRefreshThreads)
             {
                 Interlocked.Increment(ref _currentRefreshThreads);
                 try
