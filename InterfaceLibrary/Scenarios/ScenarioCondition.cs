@@ -62,13 +62,13 @@ namespace InterfaceLibrary.Scenarios
         /// <summary>
         /// Assigns fields directly, so construction raises no change notifications.
         /// </summary>
-        public ScenarioCondition(BoolOperator boolOperator, INamedObject operand, string operandPropertyName, BoolCompareOperator expressionOperator, object operandPropertyValue)
+        public ScenarioCondition(BoolOperator boolOperator, INamedObject operand, string operandPropertyName, BoolCompareOperator boolCompareOperator, object operandPropertyValue)
         {
             _boolOperator = boolOperator;
             _operand = operand;
             _operandPropertyName = operandPropertyName;
             _operandPropertyValue = operandPropertyValue;
-            _boolCompareOperator = expressionOperator;
+            _boolCompareOperator = boolCompareOperator;
         }
         
         /// <summary>
@@ -186,7 +186,7 @@ namespace InterfaceLibrary.Scenarios
 				                        {
                                             if (chars[i] != symb)
                                             {
-                                                tmpResult = tmpResult && (chars[i] == (str.ToCharArray())[i]);
+                                                tmpResult = tmpResult && (chars[i] == str[i]);
                                             }
 				                        }
                                         result = tmpResult;
