@@ -199,7 +199,7 @@ namespace QualaDor.Windows
                     File.WriteAllBytes(filePath, stream.ToArray());
                     result = true;
                 }
-                catch (SerializationException serEx)
+                catch (SerializationException)
                 {
                     MessageBox.Show("Failed to save file");
                 }
@@ -223,7 +223,7 @@ namespace QualaDor.Windows
             {
                 result = binaryFormatter.Deserialize(stream);
             }
-            catch (SerializationException serEx)
+            catch (SerializationException)
             {
                 MessageBox.Show("Failed to open file");
             }

@@ -150,7 +150,7 @@ namespace SNMP
             {
                 // Uses SNMP v1 on the standard agent port 161. Writes use the write community of the
                 // program's settings, while reads use "public".
-                var result = Messenger.Set(VersionCode.V1, new IPEndPoint(_ipAddress, 161), new OctetString(SNMPConnection.WriteCommunity), new List<Variable>()
+                Messenger.Set(VersionCode.V1, new IPEndPoint(_ipAddress, 161), new OctetString(SNMPConnection.WriteCommunity), new List<Variable>()
                 {
                     new Variable(new ObjectIdentifier(OID), value)
 

@@ -104,7 +104,7 @@ namespace UserControls.SystemPanel
                     exporter.Export(PlotModel, stream);
                 }
             }
-            catch (Exception x)
+            catch (Exception)
             {
                 // The error is logged and not rethrown, so the caller gets no sign that the export
                 // failed.
@@ -121,7 +121,7 @@ namespace UserControls.SystemPanel
                     exporter.Export(PlotModel, stream);
                 }
             }
-            catch (Exception x)
+            catch (Exception)
             {
                 Logger.Logging.Log.Write(Logger.Logging.LogLevel.ERROR, "Error exporting graph to SVG");
             }

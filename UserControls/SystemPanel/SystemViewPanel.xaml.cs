@@ -45,12 +45,12 @@ namespace UserControls.SystemPanel
                 //Delete the 2 first points if we have more than 2000 points
                 if (model.MeasurementPoints.Count > maxMeasurementPointsCount)
                 {
-                    // Drops the oldest point with ID 1 and the oldest with ID 0. Two points are
+                    // Drops the oldest Active point and the oldest Total point. Two points are
                     // added per tick, so the list settles at 2000, since 2002 minus 2 is 2000.
-                    var point1 = model.MeasurementPoints.Where(x => x.ID == 1).First();
-                    var point2 = model.MeasurementPoints.Where(x => x.ID == 0).First();
-                    model.MeasurementPoints.Remove(point1);
-                    model.MeasurementPoints.Remove(point2);
+                    var oldestActive = model.MeasurementPoints.Where(x => x.ID == (int)ElectricPower.Active).First();
+                    var oldestTotal = model.MeasurementPoints.Where(x => x.ID == (int)ElectricPower.Total).First();
+                    model.MeasurementPoints.Remove(oldestActive);
+                    model.MeasurementPoints.Remove(oldestTotal);
                 }
 
                 model.UpdateModel();
