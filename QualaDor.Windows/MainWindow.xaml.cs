@@ -482,13 +482,13 @@ namespace QualaDor.Windows
                         {
                             if (condition.Operand is IConnection)
                             {
-                                var x = condition.Operand as IConnection;
-                                if (x.ID == connection.ID && !x.IsListening)
+                                var operandConnection = condition.Operand as IConnection;
+                                if (operandConnection.ID == connection.ID && !operandConnection.IsListening)
                                 {
-                                    var px = connection.ConnectionProperties.Where(prop => prop.Name == condition.OperandPropertyName).FirstOrDefault();
-                                    if (px != null)
+                                    var property = connection.ConnectionProperties.Where(prop => prop.Name == condition.OperandPropertyName).FirstOrDefault();
+                                    if (property != null)
                                     {
-                                        AddPropertyToRefresh(px, connection, ref _propertiesToRefresh);
+                                        AddPropertyToRefresh(property, connection, ref _propertiesToRefresh);
                                     }
                                 }
                             }
@@ -556,8 +556,8 @@ namespace QualaDor.Windows
                                 {
                                     if (condition.Operand is IConnection)
                                     {
-                                        var x = condition.Operand as IConnection;
-                                        if (x.ID == connection.ID)
+                                        var operandConnection = condition.Operand as IConnection;
+                                        if (operandConnection.ID == connection.ID)
                                         {
                                             _propertiesToRefresh.Remove(connection.ID);
                                             _alarmsPropertiesToRefresh.Remove(connection.ID);

@@ -48,10 +48,10 @@ namespace BMS.Systems
             double activePower = 0;
             // Counts only devices that are both enabled and switched on; an empty list yields
             // zero.
-            foreach (var x in Devices)
+            foreach (var device in Devices)
             {
-                if (x.Enabled && x.SwitchEnabled)
-                    activePower += x.Power;
+                if (device.Enabled && device.SwitchEnabled)
+                    activePower += device.Power;
             }
             this.ActivePower = activePower;
         }

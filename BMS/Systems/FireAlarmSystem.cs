@@ -104,17 +104,17 @@ namespace BMS.Systems
                 // with a new timer and disposes the one before.
                 timer?.Dispose();
                 timer = new Timer(new TimerCallback(AlarmStopped), null, 1000, 1000);
-                foreach (var x in RelatedSystems)
-                    x.Stop();
+                foreach (var system in RelatedSystems)
+                    system.Stop();
             }
         }
 
         public override void Stop()
         {
             // Sensors stay switched on so smoke can still be measured after a stop.
-            foreach (var x in Devices.Where(x => x.GetType() != typeof(Sensor)))
+            foreach (var device in Devices.Where(x => x.GetType() != typeof(Sensor)))
             {
-                x.SwitchEnabled = false;
+                device.SwitchEnabled = false;
             }
         }
 
@@ -136,11 +136,11 @@ namespace BMS.Systems
                 // each step, and subscribes again after, whoever else listens.
                 if (OnCurrentSmokeRateChanged != null)
                     OnCurrentSmokeRateChanged -= FireAlarmSystem_OnCurrentSmokeRateChanged;
-                foreach (var x in Devices.OfType<Ventilator>())
+                foreach (var ventilator in Devices.OfType<Ventilator>())
                 {
                     // Each ventilator removes its power as smoke units per tick, e.g. 1000 smoke
                     // with two 150 ventilators becomes 700.
-                    CurrentSmokeRate -= (int)x.Power;
+                    CurrentSmokeRate -= (int)ventilator.Power;
                 }
                 OnCurrentSmokeRateChanged += FireAlarmSystem_OnCurrentSmokeRateChanged;
             }
