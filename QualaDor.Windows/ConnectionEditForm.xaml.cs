@@ -195,11 +195,13 @@ namespace QualaDor.Windows
 
             // Connections are matched by ID. The edited copy's values are written onto the stored
             // item, which scenarios refer to; its controller mode (the setter commands the
-            // controller) and its listening stay its own.
+            // controller) and its listening stay its own, and so do its connection properties
+            // while it listens, since the listening polls them.
             var connection = mainWindow.BuildingManagementSystem.Connections.Where(x => x.ID == this.Connection.ID).FirstOrDefault();
             this.Connection.IsInEditMode = false;
             if (connection != null)
-                foreach (var prop in this.Connection.GetType().GetProperties().Where(x => x.CanWrite && x.Name != nameof(SNMP.SNMPConnection.ControllerMode) && x.Name != nameof(SNMP.SNMPConnection.IsListening)))
+                foreach (var prop in this.Connection.GetType().GetProperties().Where(x => x.CanWrite && x.Name != nameof(SNMP.SNMPConnection.ControllerMode) && x.Name != nameof(SNMP.SNMPConnection.IsListening)
+                    && (x.Name != nameof(SNMP.SNMPConnection.ConnectionProperties) || !connection.IsListening)))
                     prop.SetValue(connection, prop.GetValue(this.Connection));
 
             // The tree is refreshed so the edited connection's new values are shown.
